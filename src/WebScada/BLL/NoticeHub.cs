@@ -1,0 +1,9 @@
+using Microsoft.AspNet.SignalR;
+
+namespace webSCADA.BLL
+{
+    public class NoticeHub : Hub
+    {
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace webSCADA.ProtectedPage
+{
+    public partial class AlarmSettings
+    {
+        protected global::System.Web.UI.WebControls.Repeater rep;
+
+        protected global::System.Web.UI.WebControls.Literal lit;
+    }
+}

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Script.Serialization;
+using System.Diagnostics;
+
+namespace WebScada
+{
+    /// <summary>
+    /// 返回变量数据表
+    /// </summary>
+    public class gettagstable : IHttpHandler, System.Web.SessionState.IRequiresSessionState
+    {
+        public void ProcessRequest(HttpContext context)
+        {
+            Stopwatch sw = new Stopwatch();
+            sw.Start();
+            context.Response.ContentType = "application/json";
+            try
+            {
+                BaseChannel[] channels = Env.Current.Channels;
+                string strValue = ""; //变量值
+                string strTime = "";//变量时间
+
+                int page = 1;
+                int rows = 20;
+                if (context.Request.HttpMethod == "GET")
+                {
+                    if (context.Request.QueryString["page"] != null)
+                    {
+                        int.TryParse(context.Request.QueryString["page"],out page);
+                    }
+                    if (context.Request.QueryString["rows"] != null)
+                    {
+                        int.TryParse(context.Request.QueryString["rows"], out rows);
+                    }
+                }
+                else
+                {
+                    if (context.Request.Form["page"] != null)
+                    {
+                        int.TryParse(context.Request.Form["page"], out page);
+                    }
+                    if (context.Request.Form["rows"] != null)
+                    {
+                        int.TryParse(context.Request.Form["rows"], out rows);
+                    }
+                }
+
+                TagsTable result = new TagsTable();
+                List<TagValue> st = new List<TagValue>();
+                if (channels.Length > 0)
+                {
+                    int start = 0;//开始的分页 
+                    int endpage = Math.DivRem(channels.Length, rows,out start);
+                    if (start > 0)
+                    {
+                        endpage += 1;
+                    }
+
+                    if (page > endpage)
+                    {
+                        page = endpage;
+                    }
+
+                    int showpage = (page - 1) * rows;
+                    for (int i = showpage; i < channels.Length; i++)
+                    {
+                        BaseChannel channel = channels[i];
+                        //当前值
+                        if (!Double.IsNaN(channel.RangeMax))
+                        {
+                          double value =   channel.RangeMax;
+                          value.ToString();
+                        }
+
+                        if (!Double.IsNaN(channel.RangeMin))
+                        {
+                            double value = channel.RangeMin;
+                            value.ToString();
+                        }
+
+                        if (channel.Type == typeof(Single))
+                        {
+                            strValue = channel.strValue;
+                        }
+                        else if (channel.Type == typeof(Double))
+                        {
+                            strValue = channel.strValue;
+                        }
+                        else
+                        {
+                            strValue = channel.Value.ToString();
+                        }
+
+                        //变量更新时间
+                        if (channel.ModifyTime > DateTime.MinValue)
+                        {
+                            strTime = channel.ModifyTime.ToString("yyyy-M-d HH:mm:ss");
+                        }
+
+                        TagValue tag = new TagValue()
+                        {
+                            id = channel.FullId,
+                            unit = channel.Unit,
+                            value = strValue,
+                            time = strTime,
+                            type = channel.Type.Name,
+                            desc = channel.Description,
+                            status = (int)channel.StatusFlags,
+                            alarm = channel.AlarmState
+                        };
+                        st.Add(tag);
+
+                        if (st.Count >= rows)
+                        {
+                            break;
+                        }
+                    }
+                }
+                result.total = channels.Length;
+                result.rows = st.ToArray();
+                JavaScriptSerializer serialize = new JavaScriptSerializer();
+                string stt = serialize.Serialize(result);
+                context.Response.Write(stt);
+            }
+            catch
+            {
+                context.Response.StatusCode = 500;
+            }
+        }
+
+        public bool IsReusable
+        {
+            get
+            {
+                return true;
+            }
+        }
+    }
+}
