@@ -23,6 +23,8 @@ namespace webSCADA
         /// <param name="e"></param>
         protected void Application_Start(object sender, EventArgs e)
         {
+            WebScada.Env.Initialize();
+
             //初始化数据库管理员帐号
             User user = new User()
             {
@@ -249,7 +251,7 @@ namespace webSCADA
         /// <param name="e"></param>
         protected void Application_End(object sender, EventArgs e)
         {
-
+            WebScada.Env.Deinitialize();
         }
     }
 }
