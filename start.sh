@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the whole site on http://127.0.0.1:8080/ with every stand-in it needs:
-# PostgreSQL with the schema, the SQL Server stand-in, fastcgi-mono-server4 and nginx.
+# PostgreSQL with the schema, the SQL Server and IO server stand-ins, fastcgi-mono-server4 and nginx.
 # Logs and pid files go to /tmp/webscada. A second run stops what the first started.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -22,8 +22,10 @@ su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'webscada'
 PGPASSWORD=webscada PGOPTIONS="-c client_min_messages=warning" psql -h 127.0.0.1 -U webscada -d webscada -q -v ON_ERROR_STOP=1 -f src/WebScada/App_Data/schema.sql
 
 # The site and the stand-ins.
+[ -d src/WebScada/node_modules/echarts ] || npm install --prefix src/WebScada --no-audit --no-fund --no-package-lock
 dotnet build src/WebScada/WebScada.csproj -v q -nologo
 dotnet build stubs/SqlServer/SqlServer.csproj -v q -nologo -o "$RUN/sqlserver"
+dotnet build stubs/IOServer/IOServer.csproj -v q -nologo -o "$RUN/ioserver"
 
 background() { # $1: name; the rest: the command
     local name=$1; shift
@@ -31,6 +33,7 @@ background() { # $1: name; the rest: the command
     echo $! > "$RUN/$name.pid"
 }
 background sqlserver dotnet "$RUN/sqlserver/SqlServer.dll" 14330 127.0.0.1 5432
+background ioserver dotnet "$RUN/ioserver/IOServer.dll" "$ROOT/src/WebScada/Web.config"
 background fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/src/WebScada/" /socket=tcp:127.0.0.1:9000
 nginx -p "$ROOT/" -c deploy/nginx.conf
 

@@ -45,7 +45,7 @@ namespace WebScada.Tests
         }
 
         [Fact]
-        public void StatusPageShowsConnectionsAndPorts()
+        public void StatusPageShowsPortsAndScadaState()
         {
             string page = Site.Get("/_default.aspx");
             Assert.Contains("id=\"ioserverport\">8020<", page);

@@ -14,16 +14,23 @@ namespace WebScada.Tests
         internal const string Url = "http://127.0.0.1:8080";
         internal static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/WebScada"));
 
-        internal static HttpClient Client(string ticket = null)
+        internal static HttpClient Client(string ticket = null, int timeout = 60)
         {
             var handler = new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() };
             if (ticket != null) handler.CookieContainer.Add(new Uri(Url), new Cookie(".WEBSCADAAUTH", ticket));
-            return new HttpClient(handler) { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromSeconds(60) };
+            return new HttpClient(handler) { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromSeconds(timeout) };
         }
 
         internal static string Get(string path, string ticket = null)
         {
             using (var client = Client(ticket)) return client.GetStringAsync(path).Result;
+        }
+
+        internal static string Post(string path, string form, HttpClient client = null)
+        {
+            var content = new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded");
+            if (client != null) return client.PostAsync(path, content).Result.Content.ReadAsStringAsync().Result;
+            using (var own = Client()) return own.PostAsync(path, content).Result.Content.ReadAsStringAsync().Result;
         }
 
         private static SiteDomain domain;

@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace WebScada.Tests
+{
+    /// <summary>The rules the WebScada jobs rest on, through the first commit's classes.</summary>
+    public class WebScadaRulesTests
+    {
+        private const string ThreeAlarms = "[" +
+            "{\"name\":\"a\",\"state\":\"High\",\"ack\":0,\"area\":1,\"id\":1}," +
+            "{\"name\":\"b\",\"state\":\"Normal\",\"ack\":0,\"area\":2,\"id\":2}," +
+            "{\"name\":\"c\",\"state\":\"Low\",\"ack\":0,\"area\":1,\"id\":3}]";
+
+        private static string[] Names(string json)
+        {
+            var values = (JArray)JObject.Parse(json)["values"];
+            var names = new string[values.Count];
+            for (int i = 0; i < names.Length; i++) names[i] = (string)values[i]["name"];
+            return names;
+        }
+
+        [Fact]
+        public void AlarmFilterCountsAndAreas()
+        {
+            var manager = new AlarmManager();
+            manager.Update(ThreeAlarms);
+            Assert.Equal(new[] { "a", "b" }, Names(manager.GetAlarms(2)));
+            Assert.Equal(new[] { "a", "c" }, Names(manager.GetAlarms(5, 1)));
+            Assert.Equal(new[] { "a" }, Names(manager.GetAlarms(0)));
+            manager.Update("not json");
+            Assert.Equal(3, Names(manager.GetAlarms(5)).Length);
+            manager.Update("[]");
+            Assert.Empty(Names(manager.GetAlarms(5)));
+        }
+
+        [Fact]
+        public void AckRemovesNormalAlarmsAndMarksActiveOnes()
+        {
+            var manager = new AlarmManager();
+            manager.Update(ThreeAlarms);
+            manager.Ack(2);
+            manager.Ack(3);
+            Assert.Equal(new[] { "a", "c" }, Names(manager.GetAlarms(5)));
+            Assert.Equal(1, (int)JObject.Parse(manager.GetAlarms(5))["values"][1]["ack"]);
+            Assert.Equal(new[] { 2, 3 }, manager.Ackids);
+            manager.Ack(0);
+            Assert.Equal(new[] { 0 }, manager.Ackids);
+            manager.ClearAckIDs();
+            Assert.Equal(0, manager.AckCount);
+        }
+
+        private static bool CheckHead(byte[] head, out int length)
+        {
+            var method = typeof(IOClient).GetMethod("CheckHead", BindingFlags.NonPublic | BindingFlags.Instance);
+            var args = new object[] { head, 0 };
+            bool ok = (bool)method.Invoke(new IOClient(), args);
+            length = (int)args[1];
+            return ok;
+        }
+
+        private static byte[] Head(byte first, int length, int second, byte last)
+        {
+            var head = new byte[10];
+            head[0] = first;
+            BitConverter.GetBytes(length).CopyTo(head, 1);
+            BitConverter.GetBytes(second).CopyTo(head, 5);
+            head[9] = last;
+            return head;
+        }
+
+        [Fact]
+        public void FrameHeadNeedsMarkersAndTwoEqualLengths()
+        {
+            int length;
+            Assert.True(CheckHead(Head(0xFF, 300, 300, 0xFF), out length));
+            Assert.Equal(300, length);
+            Assert.False(CheckHead(Head(0xFF, 300, 301, 0xFF), out length));
+            Assert.False(CheckHead(Head(0xFE, 300, 300, 0xFE), out length));
+            Assert.False(CheckHead(new byte[9], out length));
+        }
+
+        private static void Process(IOClient client, string xml)
+        {
+            var method = typeof(IOClient).GetMethod("ProcessData", BindingFlags.NonPublic | BindingFlags.Instance);
+            method.Invoke(client, new object[] { new MemoryStream(GZip.GZipBytes(Encoding.UTF8.GetBytes(xml))) });
+        }
+
+        [Fact]
+        public void ProcessDataConvertsValuesToTheTagTypes()
+        {
+            Env.Initialize();
+            try
+            {
+                var client = new IOClient();
+                typeof(IOClient).GetField("tags", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, true);
+                const string attributes = "level='0' rangemax='1' rangemin='0' unit='' readonly='false' deadzone='0' desc='' digcount='0' store='true'";
+                Process(client, "<channels>" +
+                    "<channel name='b' pluginid='t' type='System.Boolean' " + attributes + "/>" +
+                    "<channel name='i' pluginid='t' type='System.Int32' " + attributes + "/>" +
+                    "<channel name='s' pluginid='t' type='System.String' " + attributes + "/></channels>");
+                Process(client, "<tagvalues>" +
+                    "<tagvalue id='t.b' v='1' s='1' a='1' t='2026-01-02 03:04:05'/>" +
+                    "<tagvalue id='t.i' v='42' s='1' a='0' t='2026-01-02 03:04:05'/>" +
+                    "<tagvalue id='t.s' v='' s='1' a='0' t='2026-01-02 03:04:05'/></tagvalues>");
+                Assert.Equal(true, Env.Current.GetChannel("t.b").Value);
+                Assert.Equal(1, Env.Current.GetChannel("t.b").AlarmState);
+                Assert.Equal(42, Env.Current.GetChannel("t.i").Value);
+                Assert.Equal("", Env.Current.GetChannel("t.s").Value);
+                Process(client, "<tagvalues>" +
+                    "<tagvalue id='t.b' v='False' s='1' a='0' t='2026-01-02 03:04:06'/>" +
+                    "<tagvalue id='t.i' v='' s='1' a='0' t='2026-01-02 03:04:06'/>" +
+                    "<tagvalue id='t.i' v='x' s='1' a='0' t='2026-01-02 03:04:06'/></tagvalues>");
+                Assert.Equal(false, Env.Current.GetChannel("t.b").Value);
+                Assert.Equal(42, Env.Current.GetChannel("t.i").Value);
+            }
+            finally
+            {
+                Env.Deinitialize();
+            }
+        }
+    }
+}
