@@ -26,12 +26,24 @@ namespace WebScada.Tests
             using (var client = Client(ticket)) return client.GetStringAsync(path).Result;
         }
 
-        internal static string Post(string path, string form, HttpClient client = null)
+        internal static string Post(string path, string form, HttpClient client = null, string action = null)
         {
             var content = new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded");
+            if (action != null) content.Headers.Add("action", action);
             if (client != null) return client.PostAsync(path, content).Result.Content.ReadAsStringAsync().Result;
             using (var own = Client()) return own.PostAsync(path, content).Result.Content.ReadAsStringAsync().Result;
         }
+
+        private static string adminTicket;
+
+        /// <summary>The Administrator's forms ticket, as the login page would issue it.</summary>
+        internal static string AdminTicket
+        {
+            get { return adminTicket ?? (adminTicket = Domain.Ticket("admin")); }
+        }
+
+        /// <summary>A station number, district or login of this run, so runs do not meet.</summary>
+        internal static readonly int Run = new Random().Next(10000, 99999);
 
         private static SiteDomain domain;
 
@@ -74,6 +86,28 @@ namespace WebScada.Tests
         public string CreateUser(string name, string loginName, string password, string role)
         {
             return new webSCADA.DAL.User { Name = name, LoginName = loginName, Password = password, Role = role }.Create().Item2;
+        }
+
+        /// <summary>DAL.Station.Create or Update as the station handler calls them: its message.</summary>
+        public string SaveStation(int stationID, int stationSN, string name, int districtID)
+        {
+            var station = new webSCADA.DAL.Station
+            {
+                StationID = stationID, StationSN = stationSN, StationName = name, EquipmentName = "RTU-200", DistrictID = districtID,
+                PostInterval = 5, CollectInterval = 1, Longitude = 116.391234m, Latitude = 39.907654m
+            };
+            return (stationID == 0 ? station.Create() : station.Update()).Item2;
+        }
+
+        public int StationID(int stationSN)
+        {
+            var station = webSCADA.DAL.Station.GetAll().Find(s => s.StationSN == stationSN);
+            return station == null ? 0 : station.StationID;
+        }
+
+        public bool DeleteStation(int stationID)
+        {
+            return webSCADA.DAL.Station.Delete(stationID);
         }
 
         public bool ValidateUser(string loginName, string password)

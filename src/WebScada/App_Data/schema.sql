@@ -17,6 +17,39 @@ CREATE TABLE IF NOT EXISTS district (
     sort int NOT NULL DEFAULT 0
 );
 
+CREATE TABLE IF NOT EXISTS station (
+    stationid serial PRIMARY KEY,
+    stationsn int NOT NULL UNIQUE,
+    stationname varchar(50) NOT NULL,
+    equipmentname varchar(50) NOT NULL,
+    districtid int NOT NULL REFERENCES district (districtid),
+    postinterval int NOT NULL,
+    collectinterval int NOT NULL,
+    sort int NOT NULL DEFAULT 0,
+    longitude numeric(10, 6) NOT NULL,
+    latitude numeric(10, 6) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS sensor (
+    sensorid serial PRIMARY KEY,
+    sensorname varchar(20) NOT NULL,
+    channel varchar(3) NOT NULL,
+    stationsn int NOT NULL REFERENCES station (stationsn) ON UPDATE CASCADE ON DELETE CASCADE,
+    unit varchar(10) NOT NULL,
+    sort int NOT NULL DEFAULT 0,
+    parentsensorid int REFERENCES sensor (sensorid) ON DELETE SET NULL,
+    UNIQUE (stationsn, channel)
+);
+
+CREATE TABLE IF NOT EXISTS alarmsetting (
+    id serial PRIMARY KEY,
+    sensorid int NOT NULL REFERENCES sensor (sensorid) ON DELETE CASCADE,
+    alarmname varchar(50) NOT NULL,
+    alarmtype smallint NOT NULL,
+    litmitvalue float8 NOT NULL,
+    UNIQUE (sensorid, alarmtype)
+);
+
 -- Users -----------------------------------------------------------------------------------------
 
 CREATE OR REPLACE FUNCTION usp_user_create(name text, loginname text, password text, role text) RETURNS int AS $$
@@ -68,4 +101,166 @@ CREATE OR REPLACE FUNCTION usp_district_init(OUT rowcount int) AS $$
         INSERT INTO district (districtname, parentdistrictid, sort)
         SELECT '默认分区', NULL, 0 WHERE NOT EXISTS (SELECT 1 FROM district) RETURNING 1)
     SELECT count(*)::int FROM added;
+$$ LANGUAGE sql;
+
+-- A new district's id, as SCOPE_IDENTITY() gave it: decimal.
+CREATE OR REPLACE FUNCTION usp_district_create(districtname text, parentdistrictid int) RETURNS numeric AS $$
+    INSERT INTO district (districtname, parentdistrictid) VALUES ($1, $2) RETURNING districtid::numeric;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION usp_district_update(districtid int, districtname text, OUT rowcount int) AS $$
+    WITH changed AS (UPDATE district d SET districtname = $2 WHERE d.districtid = $1 RETURNING 1) SELECT count(*)::int FROM changed;
+$$ LANGUAGE sql;
+
+-- -1 while it holds stations or districts, 1 when deleted, 0 otherwise (the default district).
+CREATE OR REPLACE FUNCTION usp_district_delete(districtid int) RETURNS int AS $$
+BEGIN
+    IF EXISTS (SELECT 1 FROM station s WHERE s.districtid = $1) OR EXISTS (SELECT 1 FROM district d WHERE d.parentdistrictid = $1) THEN
+        RETURN -1;
+    END IF;
+    DELETE FROM district d WHERE d.districtid = $1 AND d.parentdistrictid IS NOT NULL;
+    RETURN CASE WHEN FOUND THEN 1 ELSE 0 END;
+END
+$$ LANGUAGE plpgsql;
+
+-- Districts (id, parent or 0, name), stations (number, district, name), sensors (id, station number, name).
+CREATE OR REPLACE FUNCTION usp_treeview_gettreeview() RETURNS SETOF refcursor AS $$
+DECLARE districts refcursor := 'districts'; stations refcursor := 'stations'; sensors refcursor := 'sensors';
+BEGIN
+    OPEN districts FOR SELECT d.districtid, coalesce(d.parentdistrictid, 0), d.districtname FROM district d ORDER BY d.sort, d.districtid;
+    RETURN NEXT districts;
+    OPEN stations FOR SELECT s.stationsn, s.districtid, s.stationname FROM station s ORDER BY s.sort, s.stationsn;
+    RETURN NEXT stations;
+    OPEN sensors FOR SELECT r.sensorid, r.stationsn, r.sensorname FROM sensor r ORDER BY r.stationsn, r.sort, r.sensorid;
+    RETURN NEXT sensors;
+END
+$$ LANGUAGE plpgsql;
+
+-- Stations --------------------------------------------------------------------------------------
+
+CREATE OR REPLACE FUNCTION usp_station_getall() RETURNS TABLE (stationid int, stationsn int, stationname text, equipmentname text,
+        districtid int, postinterval int, collectinterval int, sort int, districtname text) AS $$
+    SELECT s.stationid, s.stationsn, s.stationname, s.equipmentname, s.districtid, s.postinterval, s.collectinterval, s.sort, d.districtname
+    FROM station s JOIN district d ON d.districtid = s.districtid ORDER BY s.sort, s.stationsn;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION usp_station_getbystationid(stationid int) RETURNS TABLE (stationid int, stationsn int, stationname text,
+        equipmentname text, districtid int, postinterval int, collectinterval int, sort int, districtname text, longitude numeric, latitude numeric) AS $$
+    SELECT s.stationid, s.stationsn, s.stationname, s.equipmentname, s.districtid, s.postinterval, s.collectinterval, s.sort, d.districtname,
+           s.longitude, s.latitude
+    FROM station s JOIN district d ON d.districtid = s.districtid WHERE s.stationid = $1;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION usp_station_delete(stationid int, OUT rowcount int) AS $$
+    WITH gone AS (DELETE FROM station s WHERE s.stationid = $1 RETURNING 1) SELECT count(*)::int FROM gone;
+$$ LANGUAGE sql;
+
+-- -1 when the station number is taken, 1 when created.
+CREATE OR REPLACE FUNCTION usp_station_create(stationsn int, stationname text, equipmentname text, districtid int,
+        postinterval int, collectinterval int, longitude numeric, latitude numeric) RETURNS int AS $$
+    WITH added AS (
+        INSERT INTO station (stationsn, stationname, equipmentname, districtid, postinterval, collectinterval, longitude, latitude)
+        VALUES ($1, $2, $3, $4, $5, $6, $7, $8) ON CONFLICT (stationsn) DO NOTHING RETURNING 1)
+    SELECT coalesce((SELECT 1 FROM added), -1);
+$$ LANGUAGE sql;
+
+-- -1 when another station has the number, 1 when changed, 0 when there is no such station.
+CREATE OR REPLACE FUNCTION usp_station_update(stationsn int, stationname text, equipmentname text, districtid int,
+        postinterval int, collectinterval int, stationid int, longitude numeric, latitude numeric) RETURNS int AS $$
+BEGIN
+    IF EXISTS (SELECT 1 FROM station s WHERE s.stationsn = $1 AND s.stationid <> $7) THEN
+        RETURN -1;
+    END IF;
+    UPDATE station s SET stationsn = $1, stationname = $2, equipmentname = $3, districtid = $4, postinterval = $5,
+        collectinterval = $6, longitude = $8, latitude = $9 WHERE s.stationid = $7;
+    RETURN CASE WHEN FOUND THEN 1 ELSE 0 END;
+END
+$$ LANGUAGE plpgsql;
+
+-- Sensors ---------------------------------------------------------------------------------------
+
+CREATE OR REPLACE FUNCTION usp_sensor_getbysensorid(sensorid int) RETURNS TABLE (sensorid int, sensorname text, channel text,
+        stationsn int, unit text, sort int, stationname text) AS $$
+    SELECT r.sensorid, r.sensorname, r.channel, r.stationsn, r.unit, r.sort, s.stationname
+    FROM sensor r JOIN station s ON s.stationsn = r.stationsn WHERE r.sensorid = $1;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION usp_sensor_getsbystationsn(stationsn int) RETURNS TABLE (sensorid int, sensorname text, channel text,
+        stationsn int, unit text, sort int, stationname text) AS $$
+    SELECT r.sensorid, r.sensorname, r.channel, r.stationsn, r.unit, r.sort, s.stationname
+    FROM sensor r JOIN station s ON s.stationsn = r.stationsn WHERE r.stationsn = $1 ORDER BY r.sort, r.sensorid;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION usp_sensor_getallforsensoridandchannel() RETURNS TABLE (sensorid int, channel text) AS $$
+    SELECT r.sensorid, r.channel FROM sensor r ORDER BY r.sensorid;
+$$ LANGUAGE sql;
+
+-- 0 when deleted, -1 when there is no such sensor.
+CREATE OR REPLACE FUNCTION usp_sensor_delete(sensorid int) RETURNS int AS $$
+    WITH gone AS (DELETE FROM sensor r WHERE r.sensorid = $1 RETURNING 1) SELECT CASE WHEN EXISTS (SELECT 1 FROM gone) THEN 0 ELSE -1 END;
+$$ LANGUAGE sql;
+
+-- -1 when the station already has the channel, 1 when created.
+CREATE OR REPLACE FUNCTION usp_sensor_create(sensorname text, channel text, stationsn int, unit text, sort int) RETURNS int AS $$
+    WITH added AS (
+        INSERT INTO sensor (sensorname, channel, stationsn, unit, sort) VALUES ($1, $2, $3, $4, $5)
+        ON CONFLICT (stationsn, channel) DO NOTHING RETURNING 1)
+    SELECT coalesce((SELECT 1 FROM added), -1);
+$$ LANGUAGE sql;
+
+-- -1 when another sensor of the station has the channel, 1 when changed, 0 when there is no such sensor.
+CREATE OR REPLACE FUNCTION usp_sensor_update(sensorname text, channel text, stationsn int, unit text, sort int, sensorid int) RETURNS int AS $$
+BEGIN
+    IF EXISTS (SELECT 1 FROM sensor r WHERE r.stationsn = $3 AND r.channel = $2 AND r.sensorid <> $6) THEN
+        RETURN -1;
+    END IF;
+    UPDATE sensor r SET sensorname = $1, channel = $2, stationsn = $3, unit = $4, sort = $5 WHERE r.sensorid = $6;
+    RETURN CASE WHEN FOUND THEN 1 ELSE 0 END;
+END
+$$ LANGUAGE plpgsql;
+
+-- Sets the time sensor of a cumulant (a P channel), or clears it when none is given.
+-- -2 no such sensor, -1 itself, -3 no such parent, -4 not a cumulant, -5 parent not a cumulant, 1 done.
+CREATE OR REPLACE FUNCTION usp_sensor_updateparentsensorid(sensorid int, parentsensorid int DEFAULT NULL) RETURNS int AS $$
+DECLARE own text; parent text;
+BEGIN
+    SELECT r.channel INTO own FROM sensor r WHERE r.sensorid = $1;
+    IF own IS NULL THEN RETURN -2; END IF;
+    IF $2 = $1 THEN RETURN -1; END IF;
+    IF $2 IS NOT NULL THEN
+        SELECT r.channel INTO parent FROM sensor r WHERE r.sensorid = $2;
+        IF parent IS NULL THEN RETURN -3; END IF;
+    END IF;
+    IF own NOT LIKE 'P%' THEN RETURN -4; END IF;
+    IF parent NOT LIKE 'P%' THEN RETURN -5; END IF;
+    UPDATE sensor r SET parentsensorid = $2 WHERE r.sensorid = $1;
+    RETURN 1;
+END
+$$ LANGUAGE plpgsql;
+
+-- Alarm settings --------------------------------------------------------------------------------
+
+-- -1 when the sensor already has an alarm of this type, 1 when created.
+CREATE OR REPLACE FUNCTION usp_alarmsetting_create(alarmname text, sensorid int, alarmtype smallint, litmitvalue float8) RETURNS int AS $$
+    WITH added AS (
+        INSERT INTO alarmsetting (alarmname, sensorid, alarmtype, litmitvalue) VALUES ($1, $2, $3, $4)
+        ON CONFLICT (sensorid, alarmtype) DO NOTHING RETURNING 1)
+    SELECT coalesce((SELECT 1 FROM added), -1);
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION usp_alarmsetting_delete(id int, OUT rowcount int) AS $$
+    WITH gone AS (DELETE FROM alarmsetting a WHERE a.id = $1 RETURNING 1) SELECT count(*)::int FROM gone;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION usp_alarmsetting_getalarmsettingsbystationsn(stationsn int) RETURNS TABLE (id int, sensorname text,
+        alarmtype smallint, litmitvalue float8, equipmentname text) AS $$
+    SELECT a.id, r.sensorname, a.alarmtype, a.litmitvalue, s.equipmentname
+    FROM alarmsetting a JOIN sensor r ON r.sensorid = a.sensorid JOIN station s ON s.stationsn = r.stationsn
+    WHERE r.stationsn = $1 ORDER BY r.sort, a.id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION usp_alarmsetting_getsbystationsn(stationsn int) RETURNS TABLE (alarmname text, alarmtype smallint,
+        litmitvalue float8, channel text) AS $$
+    SELECT a.alarmname, a.alarmtype, a.litmitvalue, r.channel
+    FROM alarmsetting a JOIN sensor r ON r.sensorid = a.sensorid WHERE r.stationsn = $1;
 $$ LANGUAGE sql;
