@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the whole site on http://127.0.0.1:8080/ with every stand-in it needs:
-# PostgreSQL with the schema, the SQL Server and IO server stand-ins, fastcgi-mono-server4 and nginx.
+# PostgreSQL with the schema, the SQL Server, IO server and weather stand-ins, fastcgi-mono-server4 and nginx.
 # Logs and pid files go to /tmp/webscada. A second run stops what the first started.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -26,6 +26,7 @@ PGPASSWORD=webscada PGOPTIONS="-c client_min_messages=warning" psql -h 127.0.0.1
 dotnet build src/WebScada/WebScada.csproj -v q -nologo
 dotnet build stubs/SqlServer/SqlServer.csproj -v q -nologo -o "$RUN/sqlserver"
 dotnet build stubs/IOServer/IOServer.csproj -v q -nologo -o "$RUN/ioserver"
+dotnet build stubs/Weather/Weather.csproj -v q -nologo -o "$RUN/weather"
 
 background() { # $1: name; the rest: the command
     local name=$1; shift
@@ -34,11 +35,12 @@ background() { # $1: name; the rest: the command
 }
 background sqlserver dotnet "$RUN/sqlserver/SqlServer.dll" 14330 127.0.0.1 5432
 background ioserver dotnet "$RUN/ioserver/IOServer.dll" "$ROOT/src/WebScada/Web.config"
+background weather dotnet "$RUN/weather/Weather.dll" "$ROOT/src/WebScada/Web.config"
 background fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/src/WebScada/" /socket=tcp:127.0.0.1:9000
 nginx -p "$ROOT/" -c deploy/nginx.conf
 
 for i in $(seq 1 120); do
-    if curl -s -o /dev/null -m 60 http://127.0.0.1:8080/_default.aspx; then
+    if curl -sf -o /dev/null -m 60 http://127.0.0.1:8080/_default.aspx; then
         echo "site running on http://127.0.0.1:8080/"
         exit 0
     fi

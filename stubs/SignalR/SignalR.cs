@@ -19,7 +19,12 @@ namespace Microsoft.AspNet.SignalR
 
     public interface IHubContext
     {
-        dynamic Clients { get; }
+        IHubConnectionContext<dynamic> Clients { get; }
+    }
+
+    public interface IHubConnectionContext<T>
+    {
+        T All { get; }
     }
 
     public static class GlobalHost
@@ -40,13 +45,13 @@ namespace Microsoft.AspNet.SignalR
         {
             private readonly ConnectionManager manager;
             public HubContext(ConnectionManager manager) { this.manager = manager; }
-            public dynamic Clients { get { return new ClientsProxy(manager); } }
+            public IHubConnectionContext<dynamic> Clients { get { return new ClientsProxy(manager); } }
         }
 
-        private class ClientsProxy
+        private class ClientsProxy : IHubConnectionContext<object>
         {
             public ClientsProxy(ConnectionManager manager) { All = new AllClients(manager); }
-            public dynamic All { get; private set; }
+            public object All { get; private set; }
         }
 
         private class AllClients : DynamicObject

@@ -12,7 +12,9 @@
 //   named "rowcount" gives no result set but that many affected rows (what ExecuteNonQuery
 //   returns); void gives nothing; anything else is one result set.
 // - SQL batch: sent as it is; SET ... ON/OFF statements are kept here (FMTONLY ON answers
-//   metadata only). "insert bulk T (...)" followed by a bulk-load message inserts its rows into T.
+//   metadata only). SqlBulkCopy's first batch ("select @@trancount; ... select * from T ...
+//   sp_tablecollations_100") is answered with 0, T's columns and no collations; "insert bulk T (...)"
+//   followed by a bulk-load message inserts its rows into T.
 // - Result columns: int2 as tinyint, int4 and int8 as int, bool as bit, float4/float8 as
 //   real/float, numeric as decimal, timestamp and date as datetime, the rest as nvarchar(max).
 // - A PostgreSQL error becomes a SQL error carrying its message.
@@ -184,6 +186,7 @@ class Session
     }
 
     static readonly Regex SetStatement = new Regex(@"^\s*(SET\s+(\w+)\s+(ON|OFF)\s*;?\s*)+$", RegexOptions.IgnoreCase);
+    static readonly Regex BulkColumns = new Regex(@"select \* from (\S+)\s+SET FMTONLY OFF.*sp_tablecollations", RegexOptions.IgnoreCase | RegexOptions.Singleline);
     static readonly Regex InsertBulk = new Regex(@"^\s*insert\s+bulk\s+(\S+)\s*\((.*)\)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
     void Batch(string sql, Writer w)
@@ -194,6 +197,12 @@ class Session
                 if (m.Groups[1].Value.Equals("FMTONLY", StringComparison.OrdinalIgnoreCase))
                     fmtOnly = m.Groups[2].Value.Equals("ON", StringComparison.OrdinalIgnoreCase);
             w.Done(0xFD, 0, 0, 0);
+            return;
+        }
+        var columns = BulkColumns.Match(sql);
+        if (columns.Success)
+        {
+            BulkColumnsQuery(PgName(columns.Groups[1].Value), w);
             return;
         }
         var bulk = InsertBulk.Match(sql);
@@ -217,7 +226,36 @@ class Session
         tx.Commit();
     }
 
-    static string PgName(string name) => name.Replace("[", "").Replace("]", "").Replace("dbo.", "").ToLowerInvariant();
+    /// <summary>A procedure or table name as PostgreSQL has it: no brackets, no dbo schema, lower case.</summary>
+    static string PgName(string name)
+    {
+        string pgName = name.Replace("[", "").Replace("]", "").Replace("dbo.", "").ToLowerInvariant();
+        if (!Regex.IsMatch(pgName, @"^\w+$")) throw new NotSupportedException("name " + name);
+        return pgName;
+    }
+
+    void BulkColumnsQuery(string table, Writer w)
+    {
+        using var tx = pg.BeginTransaction();
+        using (var cmd = new NpgsqlCommand("SELECT 0", pg, tx))
+        using (var reader = cmd.ExecuteReader()) WriteResult(reader, w);
+        var names = new List<string>();
+        using (var cmd = new NpgsqlCommand("SELECT * FROM " + table + " WHERE false", pg, tx))
+        using (var reader = cmd.ExecuteReader())
+        {
+            for (int i = 0; i < reader.FieldCount; i++) names.Add(reader.GetName(i));
+            WriteResult(reader, w);
+        }
+        using (var cmd = new NpgsqlCommand("SELECT c.colid::int, c.name, NULL::text AS tds_collation_28, NULL::text AS tds_collation_90, " +
+            "NULL::text AS tds_collation_100, NULL::text AS collation_name FROM unnest($1::text[]) WITH ORDINALITY AS c(name, colid)", pg, tx))
+        {
+            cmd.Parameters.Add(new NpgsqlParameter { Value = names.ToArray() });
+            using var reader = cmd.ExecuteReader();
+            WriteResult(reader, w);
+        }
+        tx.Commit();
+        w.Done(0xFD, 0, 0, 0);
+    }
 
     void Rpc(Reader r, Writer w)
     {

@@ -10,7 +10,7 @@ namespace WebScada.Tests
     {
         private static string Admin(string path, string form, string action)
         {
-            using (var client = Site.Client(Site.AdminTicket)) return Site.Post(path, form, client, action);
+            return Site.Admin(path, form, action);
         }
 
         private static string AdminGet(string path)
@@ -20,13 +20,12 @@ namespace WebScada.Tests
 
         private static string Id(string list, string pattern)
         {
-            return Regex.Match(list, pattern).Groups[1].Value;
+            return Site.Id(list, pattern);
         }
 
         private static int NewStation(int sn)
         {
-            Assert.Equal("创建成功", Site.Domain.SaveStation(0, sn, "站" + sn, 1));
-            return Site.Domain.StationID(sn);
+            return Site.NewStation(sn);
         }
 
         [Fact]

@@ -34,6 +34,22 @@ namespace WebScada.Tests
             using (var own = Client()) return own.PostAsync(path, content).Result.Content.ReadAsStringAsync().Result;
         }
 
+        internal static string Admin(string path, string form, string action)
+        {
+            using (var client = Client(AdminTicket)) return Post(path, form, client, action);
+        }
+
+        internal static string Id(string text, string pattern)
+        {
+            return System.Text.RegularExpressions.Regex.Match(text, pattern).Groups[1].Value;
+        }
+
+        internal static int NewStation(int sn)
+        {
+            Xunit.Assert.Equal("创建成功", Domain.SaveStation(0, sn, "站" + sn, 1));
+            return Domain.StationID(sn);
+        }
+
         private static string adminTicket;
 
         /// <summary>The Administrator's forms ticket, as the login page would issue it.</summary>

@@ -50,6 +50,22 @@ CREATE TABLE IF NOT EXISTS alarmsetting (
     UNIQUE (sensorid, alarmtype)
 );
 
+-- The readings of the station packets, filled by SqlBulkCopy in the order of
+-- usp_stationhistorydata_gettablestructure's columns.
+CREATE TABLE IF NOT EXISTS stationhistorydata (
+    stationsn int NOT NULL,
+    channel varchar(3) NOT NULL,
+    value float8 NOT NULL,
+    postdatetime timestamp NOT NULL
+);
+CREATE INDEX IF NOT EXISTS stationhistorydata_reading ON stationhistorydata (stationsn, channel, postdatetime);
+
+CREATE TABLE IF NOT EXISTS concernedstation (
+    userid int NOT NULL REFERENCES users (userid) ON DELETE CASCADE,
+    stationsn int NOT NULL REFERENCES station (stationsn) ON UPDATE CASCADE ON DELETE CASCADE,
+    PRIMARY KEY (userid, stationsn)
+);
+
 -- Users -----------------------------------------------------------------------------------------
 
 CREATE OR REPLACE FUNCTION usp_user_create(name text, loginname text, password text, role text) RETURNS int AS $$
@@ -263,4 +279,187 @@ CREATE OR REPLACE FUNCTION usp_alarmsetting_getsbystationsn(stationsn int) RETUR
         litmitvalue float8, channel text) AS $$
     SELECT a.alarmname, a.alarmtype, a.litmitvalue, r.channel
     FROM alarmsetting a JOIN sensor r ON r.sensorid = a.sensorid WHERE r.stationsn = $1;
+$$ LANGUAGE sql;
+
+-- Station data ----------------------------------------------------------------------------------
+
+CREATE OR REPLACE FUNCTION usp_stationhistorydata_gettablestructure()
+        RETURNS TABLE ("StationSN" int, "Channel" text, "Value" float8, "PostDateTime" timestamp) AS $$
+    SELECT h.stationsn, h.channel::text, h.value, h.postdatetime FROM stationhistorydata h WHERE false;
+$$ LANGUAGE sql;
+
+-- The sensors of a table-valued queue ([[sensorid], ...]) in queue order, with their stations.
+CREATE OR REPLACE FUNCTION queued_sensors(queryqueue jsonb) RETURNS TABLE (n bigint, sensorid int, sensorname text,
+        channel text, unit text, stationsn int, stationname text) AS $$
+    SELECT q.n, r.sensorid, r.sensorname, r.channel, r.unit, r.stationsn, s.stationname
+    FROM jsonb_array_elements($1) WITH ORDINALITY AS q(e, n)
+    JOIN sensor r ON r.sensorid = (q.e->>0)::int JOIN station s ON s.stationsn = r.stationsn;
+$$ LANGUAGE sql;
+
+-- Stations (number, name), then their sensors (channel, name, station number, unit).
+CREATE OR REPLACE FUNCTION usp_logic_getstationnestedsensor() RETURNS SETOF refcursor AS $$
+DECLARE stations refcursor := 'stations'; sensors refcursor := 'sensors';
+BEGIN
+    OPEN stations FOR SELECT s.stationsn, s.stationname FROM station s ORDER BY s.sort, s.stationsn;
+    RETURN NEXT stations;
+    OPEN sensors FOR SELECT r.channel, r.sensorname, r.stationsn, r.unit FROM sensor r ORDER BY r.stationsn, r.sort, r.sensorid;
+    RETURN NEXT sensors;
+END
+$$ LANGUAGE plpgsql;
+
+-- The report columns of the queued sensors (station, sensor id, channel, sensor, unit), then
+-- (sensor id, time, channel, value) rows: how reports read a queue.
+CREATE OR REPLACE FUNCTION report_columns(queryqueue jsonb) RETURNS refcursor AS $$
+DECLARE columns refcursor := 'columns';
+BEGIN
+    OPEN columns FOR SELECT q.stationname, q.sensorid, q.channel, q.sensorname, q.unit FROM queued_sensors($1) q ORDER BY q.n;
+    RETURN columns;
+END
+$$ LANGUAGE plpgsql;
+
+-- Readings of the queued sensors in [from, to), each put at the start of its bucket of the given
+-- minutes (none: at its own time), and reduced by how ('first', 'avg' or 'sum').
+CREATE OR REPLACE FUNCTION report_values(queryqueue jsonb, fromtime timestamp, totime timestamp, bucket interval, how text) RETURNS refcursor AS $$
+DECLARE readings refcursor := 'readings';
+BEGIN
+    OPEN readings FOR
+        WITH placed AS (
+            SELECT q.sensorid, q.channel, h.value, h.postdatetime,
+                   CASE WHEN $4 IS NULL THEN h.postdatetime
+                        ELSE $2 + floor(extract(epoch FROM h.postdatetime - $2) / extract(epoch FROM $4)) * $4 END AS mark
+            FROM queued_sensors($1) q JOIN stationhistorydata h ON h.stationsn = q.stationsn AND h.channel = q.channel
+            WHERE h.postdatetime >= $2 AND h.postdatetime < $3)
+        SELECT p.sensorid, p.mark, p.channel,
+               CASE $5 WHEN 'avg' THEN avg(p.value) WHEN 'sum' THEN sum(p.value)
+                       ELSE (array_agg(p.value ORDER BY p.postdatetime))[1] END
+        FROM placed p GROUP BY p.sensorid, p.mark, p.channel ORDER BY p.mark, p.sensorid;
+    RETURN readings;
+END
+$$ LANGUAGE plpgsql;
+
+-- The day's readings; the report keeps those on its interval marks.
+CREATE OR REPLACE FUNCTION usp_logic_getdayreport(startdate timestamp, intervaltime int, queryqueue jsonb) RETURNS SETOF refcursor AS $$
+    SELECT report_columns($3) UNION ALL SELECT report_values($3, $1, $1 + interval '1 day', NULL, 'first');
+$$ LANGUAGE sql;
+
+-- The average of each interval of the day.
+CREATE OR REPLACE FUNCTION usp_logic_analogstatisticsbyday(startdate timestamp, intervaltime int, queryqueue jsonb) RETURNS SETOF refcursor AS $$
+    SELECT report_columns($3) UNION ALL SELECT report_values($3, $1, $1 + interval '1 day', $2 * interval '1 minute', 'avg');
+$$ LANGUAGE sql;
+
+-- The sum of each interval of the day.
+CREATE OR REPLACE FUNCTION usp_logic_cumulantdayreport(startdate timestamp, intervaltime int, queryqueue jsonb) RETURNS SETOF refcursor AS $$
+    SELECT report_columns($3) UNION ALL SELECT report_values($3, $1, $1 + interval '1 day', $2 * interval '1 minute', 'sum');
+$$ LANGUAGE sql;
+
+-- The sum of each day of the month.
+CREATE OR REPLACE FUNCTION usp_logic_cumulantmonthreport(querymonth timestamp, queryqueue jsonb) RETURNS SETOF refcursor AS $$
+    SELECT report_columns($2) UNION ALL
+    SELECT report_values($2, date_trunc('month', $1), date_trunc('month', $1) + interval '1 month', interval '1 day', 'sum');
+$$ LANGUAGE sql;
+
+-- Readings (station, time, channel, value) of the queued sensors in the period, then the curves
+-- (station name, station, channel, sensor, unit).
+CREATE OR REPLACE FUNCTION usp_logic_curveanalysis(startdatetime timestamp, enddatetime timestamp, queryqueue jsonb) RETURNS SETOF refcursor AS $$
+DECLARE readings refcursor := 'readings'; curves refcursor := 'curves';
+BEGIN
+    OPEN readings FOR SELECT h.stationsn, h.postdatetime, h.channel::text, h.value
+        FROM queued_sensors($3) q JOIN stationhistorydata h ON h.stationsn = q.stationsn AND h.channel = q.channel
+        WHERE h.postdatetime BETWEEN $1 AND $2 ORDER BY h.postdatetime;
+    RETURN NEXT readings;
+    OPEN curves FOR SELECT q.stationname, q.stationsn, q.channel, q.sensorname, q.unit FROM queued_sensors($3) q ORDER BY q.n;
+    RETURN NEXT curves;
+END
+$$ LANGUAGE plpgsql;
+
+-- A cumulant and the sensors under it: the caption, the columns (sensor id, station, sensor, unit,
+-- channel), and the hourly sums (hour, sum, sensor id, channel) of the day.
+CREATE OR REPLACE FUNCTION usp_sensor_leakageanalysis(sensorid int, querydatetime timestamp) RETURNS SETOF refcursor AS $$
+DECLARE caption refcursor := 'caption'; columns refcursor := 'columns'; sums refcursor := 'sums';
+BEGIN
+    OPEN caption FOR SELECT s.stationname, r.sensorname FROM sensor r JOIN station s ON s.stationsn = r.stationsn WHERE r.sensorid = $1;
+    RETURN NEXT caption;
+    OPEN columns FOR SELECT r.sensorid, s.stationname, r.sensorname, r.unit, r.channel
+        FROM sensor r JOIN station s ON s.stationsn = r.stationsn WHERE r.sensorid = $1 OR r.parentsensorid = $1
+        ORDER BY r.parentsensorid NULLS FIRST, r.sort, r.sensorid;
+    RETURN NEXT columns;
+    OPEN sums FOR SELECT extract(hour FROM h.postdatetime)::int, sum(h.value), r.sensorid, r.channel
+        FROM sensor r JOIN stationhistorydata h ON h.stationsn = r.stationsn AND h.channel = r.channel
+        WHERE (r.sensorid = $1 OR r.parentsensorid = $1) AND h.postdatetime >= date_trunc('day', $2) AND h.postdatetime < date_trunc('day', $2) + interval '1 day'
+        GROUP BY 1, r.sensorid, r.channel;
+    RETURN NEXT sums;
+END
+$$ LANGUAGE plpgsql;
+
+-- Sensors that have a parent (id, name, channel, station, parent), then the parents (id, name, channel, station).
+CREATE OR REPLACE FUNCTION usp_sensor_getsensorrelations() RETURNS SETOF refcursor AS $$
+DECLARE children refcursor := 'children'; parents refcursor := 'parents';
+BEGIN
+    OPEN children FOR SELECT r.sensorid, r.sensorname, r.channel, s.stationname, r.parentsensorid
+        FROM sensor r JOIN station s ON s.stationsn = r.stationsn WHERE r.parentsensorid IS NOT NULL ORDER BY r.sensorid;
+    RETURN NEXT children;
+    OPEN parents FOR SELECT r.sensorid, r.sensorname, r.channel, s.stationname
+        FROM sensor r JOIN station s ON s.stationsn = r.stationsn
+        WHERE EXISTS (SELECT 1 FROM sensor c WHERE c.parentsensorid = r.sensorid) ORDER BY r.sensorid;
+    RETURN NEXT parents;
+END
+$$ LANGUAGE plpgsql;
+
+CREATE OR REPLACE FUNCTION usp_station_getstationmap() RETURNS TABLE (stationsn int, stationname text, longitude numeric, latitude numeric) AS $$
+    SELECT s.stationsn, s.stationname, s.longitude, s.latitude FROM station s ORDER BY s.sort, s.stationsn;
+$$ LANGUAGE sql;
+
+-- The station (number, name, intervals), then its sensors (channel, name, unit).
+CREATE OR REPLACE FUNCTION usp_station_stationrealtimedatathead(stationsn int) RETURNS SETOF refcursor AS $$
+DECLARE station refcursor := 'station'; sensors refcursor := 'sensors';
+BEGIN
+    OPEN station FOR SELECT s.stationsn, s.stationname, s.postinterval, s.collectinterval FROM station s WHERE s.stationsn = $1;
+    RETURN NEXT station;
+    OPEN sensors FOR SELECT r.channel, r.sensorname, r.unit FROM sensor r WHERE r.stationsn = $1 ORDER BY r.sort, r.sensorid;
+    RETURN NEXT sensors;
+END
+$$ LANGUAGE plpgsql;
+
+-- The station's name, its sensors (name, channel, unit), then its readings (time, channel, value) in the period.
+CREATE OR REPLACE FUNCTION usp_stationhistorydata_getstationhistorydata(stationsn int, startdatetime timestamp, enddatetime timestamp)
+        RETURNS SETOF refcursor AS $$
+DECLARE station refcursor := 'station'; sensors refcursor := 'sensors'; readings refcursor := 'readings';
+BEGIN
+    OPEN station FOR SELECT s.stationname FROM station s WHERE s.stationsn = $1;
+    RETURN NEXT station;
+    OPEN sensors FOR SELECT r.sensorname, r.channel, r.unit FROM sensor r WHERE r.stationsn = $1 ORDER BY r.sort, r.sensorid;
+    RETURN NEXT sensors;
+    OPEN readings FOR SELECT h.postdatetime, h.channel::text, h.value FROM stationhistorydata h
+        WHERE h.stationsn = $1 AND h.postdatetime BETWEEN $2 AND $3 ORDER BY h.postdatetime;
+    RETURN NEXT readings;
+END
+$$ LANGUAGE plpgsql;
+
+-- Concerned stations ----------------------------------------------------------------------------
+
+-- The sensors (name, channel, unit, station) of the user's stations, then the stations (number, name, equipment).
+CREATE OR REPLACE FUNCTION usp_concernedstation_gets(userid int) RETURNS SETOF refcursor AS $$
+DECLARE sensors refcursor := 'sensors'; stations refcursor := 'stations';
+BEGIN
+    OPEN sensors FOR SELECT r.sensorname, r.channel, r.unit, r.stationsn
+        FROM concernedstation c JOIN sensor r ON r.stationsn = c.stationsn WHERE c.userid = $1 ORDER BY r.sort, r.sensorid;
+    RETURN NEXT sensors;
+    OPEN stations FOR SELECT s.stationsn, s.stationname, s.equipmentname
+        FROM concernedstation c JOIN station s ON s.stationsn = c.stationsn WHERE c.userid = $1 ORDER BY s.sort, s.stationsn;
+    RETURN NEXT stations;
+END
+$$ LANGUAGE plpgsql;
+
+CREATE OR REPLACE FUNCTION usp_concernedstation_delete(userid int, stationsn int, OUT rowcount int) AS $$
+    WITH gone AS (DELETE FROM concernedstation c WHERE c.userid = $1 AND c.stationsn = $2 RETURNING 1) SELECT count(*)::int FROM gone;
+$$ LANGUAGE sql;
+
+-- Adds the [userid, stationsn] rows of stations that exist and are not yet concerned.
+CREATE OR REPLACE FUNCTION usp_concernedstation_toggle(concernedstation jsonb, OUT rowcount int) AS $$
+    WITH added AS (
+        INSERT INTO concernedstation (userid, stationsn)
+        SELECT DISTINCT (e->>0)::int, (e->>1)::int FROM jsonb_array_elements($1) e
+        WHERE EXISTS (SELECT 1 FROM station s WHERE s.stationsn = (e->>1)::int)
+        ON CONFLICT DO NOTHING RETURNING 1)
+    SELECT count(*)::int FROM added;
 $$ LANGUAGE sql;

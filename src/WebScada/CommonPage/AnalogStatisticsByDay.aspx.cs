@@ -10,7 +10,7 @@ namespace webSCADA.CommonPage
 {
     public partial class AnalogStatisticsByDay : Page
     {
-        protected HtmlInputGenericControl _StartDate;
+        protected HtmlInputControl _StartDate;
         protected HtmlSelect _IntervalTime;
         protected HtmlInputHidden _QueryQueue;
 

@@ -10,7 +10,7 @@ namespace webSCADA.CommonPage
 {
     public partial class CumulantMonthReport : Page
     {
-        protected HtmlInputGenericControl _QueryMonth;
+        protected HtmlInputControl _QueryMonth;
         protected HtmlInputHidden _QueryQueue;
 
         protected HtmlGenericControl downloadify;

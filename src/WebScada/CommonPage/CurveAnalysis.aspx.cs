@@ -10,8 +10,8 @@ namespace webSCADA.CommonPage
 {
     public partial class CurveAnalysis : Page
     {
-        protected HtmlInputGenericControl StartDateTime;
-        protected HtmlInputGenericControl EndDateTime;
+        protected HtmlInputControl StartDateTime;
+        protected HtmlInputControl EndDateTime;
 
         protected Literal lit;
         protected void Page_Load(object sender, EventArgs e)

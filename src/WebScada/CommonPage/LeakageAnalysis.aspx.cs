@@ -9,7 +9,7 @@ namespace webSCADA.CommonPage
 {
     public partial class LeakageAnalysis : Page
     {
-        protected HtmlInputGenericControl StartDate;
+        protected HtmlInputControl StartDate;
         protected HtmlInputHidden SensorID;
 
         protected HtmlGenericControl downloadify;

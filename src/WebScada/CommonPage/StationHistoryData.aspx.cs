@@ -12,8 +12,8 @@ namespace webSCADA.CommonPage
     /// </summary>
     public class StationHistoryData : Page
     {
-        protected HtmlInputGenericControl StartDateTime;
-        protected HtmlInputGenericControl EndDateTime;
+        protected HtmlInputControl StartDateTime;
+        protected HtmlInputControl EndDateTime;
         protected HtmlGenericControl chartControl;
         protected Literal lit;
 

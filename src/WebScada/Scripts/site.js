@@ -43,3 +43,45 @@ function buildTree(text, containerId, item) {
     var container = document.getElementById(containerId);
     roots.forEach(function (li) { container.appendChild(li); });
 }
+
+// Shows the sensors of the tree as checkboxes; queue(containerId) gives the checked sensor ids.
+function sensorTree(text, containerId) {
+    buildTree(text, containerId, function (kind, id, name) {
+        return kind == 'R' ? '<label><input type="checkbox" class="sensor" value="' + id + '" />' + name + '</label>' : name;
+    });
+}
+
+function queue(containerId) {
+    return Array.prototype.map.call(document.querySelectorAll('#' + containerId + ' input.sensor:checked'), function (c) { return c.value; }).join(',');
+}
+
+// Receives the hub's broadcasts from /signalr: handlers[method](arguments...).
+function listen(handlers) {
+    var source = new EventSource('/signalr');
+    source.onmessage = function (e) {
+        var call = JSON.parse(e.data);
+        if (handlers[call.M]) handlers[call.M].apply(null, call.A);
+    };
+}
+
+// Fills the span after each th[accesskey=channel] of a station's block with the packet's last value.
+function showPacket(json, block) {
+    var packet = JSON.parse(json);
+    var station = block(packet.StationSN);
+    if (!station) return;
+    Object.keys(packet.Data).forEach(function (channel) {
+        var th = station.querySelector('th[accesskey="' + channel + '"]');
+        var values = packet.Data[channel];
+        if (th) th.parentNode.querySelector('span').textContent = values[values.length - 1];
+    });
+}
+
+// Shows the alarms of a broadcastAlarm: [name, limit, value] rows.
+function showAlarms(json) {
+    var list = document.getElementById('alarms');
+    JSON.parse(json).forEach(function (a) {
+        var li = document.createElement('li');
+        li.textContent = new Date().toLocaleTimeString() + ' ' + a[0] + ' 限值 ' + a[1] + ' 测量值 ' + a[2];
+        list.insertBefore(li, list.firstChild);
+    });
+}
