@@ -120,8 +120,10 @@ namespace WebScada.Tests
         public void StationsAreSavedBehindTheLicence()
         {
             int sn = Site.Run * 10;
+            int count = Site.Domain.StationCount();
             int first = NewStation(sn);
             int second = NewStation(sn + 1);
+            Assert.Equal(count + 2, Site.Domain.StationCount());
             Assert.Equal("站号已经存在", Site.Domain.SaveStation(0, sn, "重复", 1));
             Assert.Equal("站号已经存在", Site.Domain.SaveStation(second, sn, "重复", 1));
             Assert.Equal("修改成功", Site.Domain.SaveStation(second, sn + 2, "改名" + sn, 1));
@@ -186,6 +188,8 @@ namespace WebScada.Tests
             Assert.Equal("该传感器已经存在该报警类型", Admin(handler, "SensorID=" + sensor + "&AlarmName=又高&AlarmType=0&LitmitValue=6", "Create"));
             Assert.Equal("报警类型值不在允许的范围内", Admin(handler, "SensorID=" + sensor + "&AlarmName=x&AlarmType=2&LitmitValue=6", "Create"));
             Assert.Equal("报警限值数据类型错误", Admin(handler, "SensorID=" + sensor + "&AlarmName=x&AlarmType=1&LitmitValue=low", "Create"));
+            // the database's own error comes back as the SQL error's message
+            Assert.Contains("violates foreign key constraint", Admin(handler, "SensorID=0&AlarmName=x&AlarmType=1&LitmitValue=1", "Create"));
 
             string list = AdminGet("/ProtectedPage/AlarmSettings.aspx?StationSN=" + sn);
             Assert.Contains("<td>RTU-200 - 水位</td>", list);

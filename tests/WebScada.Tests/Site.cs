@@ -121,6 +121,12 @@ namespace WebScada.Tests
             return station == null ? 0 : station.StationID;
         }
 
+        /// <summary>The licence check's count: the given SQL batch "select count(*) from Station;".</summary>
+        public int StationCount()
+        {
+            return webSCADA.DAL.Station.GetStationCount();
+        }
+
         public bool DeleteStation(int stationID)
         {
             return webSCADA.DAL.Station.Delete(stationID);

@@ -207,10 +207,6 @@ CREATE OR REPLACE FUNCTION usp_sensor_getsbystationsn(stationsn int) RETURNS TAB
     FROM sensor r JOIN station s ON s.stationsn = r.stationsn WHERE r.stationsn = $1 ORDER BY r.sort, r.sensorid;
 $$ LANGUAGE sql;
 
-CREATE OR REPLACE FUNCTION usp_sensor_getallforsensoridandchannel() RETURNS TABLE (sensorid int, channel text) AS $$
-    SELECT r.sensorid, r.channel FROM sensor r ORDER BY r.sensorid;
-$$ LANGUAGE sql;
-
 -- 0 when deleted, -1 when there is no such sensor.
 CREATE OR REPLACE FUNCTION usp_sensor_delete(sensorid int) RETURNS int AS $$
     WITH gone AS (DELETE FROM sensor r WHERE r.sensorid = $1 RETURNING 1) SELECT CASE WHEN EXISTS (SELECT 1 FROM gone) THEN 0 ELSE -1 END;
