@@ -85,7 +85,7 @@ class Session
                         case 0x01: Batch(Encoding.Unicode.GetString(body, HeadersLength(body), body.Length - HeadersLength(body)), w); break;
                         case 0x03: Rpc(new Reader(body, HeadersLength(body)), w); break;
                         case 0x07: BulkLoad(new Reader(body, 0), w); break;
-                        case 0x06: w = new Writer(null); w.Done(0xFD, DoneAttn, 0, 0); break;
+                        case 0x06: w.Done(0xFD, DoneAttn, 0, 0); break;
                         default: throw new NotSupportedException("TDS message type " + type);
                     }
                 }
