@@ -38,6 +38,7 @@ namespace WebScada.Tests
         [Theory]
         [InlineData("/")]
         [InlineData("/default.aspx")]
+        [InlineData("/CommonPage/default.aspx")]
         [InlineData("/ProtectedPage/Handler/Station.ashx")]
         public void LicenceCheckAnswersUnlicensed(string path)
         {

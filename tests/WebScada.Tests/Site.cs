@@ -127,6 +127,12 @@ namespace WebScada.Tests
             return webSCADA.DAL.Station.GetStationCount();
         }
 
+        /// <summary>What the overview shows: the stations with their sensors, and the weatherDefaultCity's weather.</summary>
+        public string[] Overview()
+        {
+            return new[] { webSCADA.DAL.Logic.GetStationNestedSensor(), webSCADA.DAL.Weather.GetWeather(System.Configuration.ConfigurationManager.AppSettings["weatherDefaultCity"]) };
+        }
+
         public bool DeleteStation(int stationID)
         {
             return webSCADA.DAL.Station.Delete(stationID);

@@ -114,7 +114,8 @@ namespace WebScada.Tests
         [Fact]
         public void OverviewListsStationsSensorsAndWeather()
         {
-            string page = station.Page("/CommonPage/Default.aspx");
+            string[] overview = Site.Domain.Overview();
+            string page = overview[0] + overview[1];
             Assert.Contains("<div id='" + station.SN + "'><table class='edit'><caption>站" + station.SN + "</caption>", page);
             Assert.Contains("<tr><th accesskey='A1'>水位:</th><td><span></span> m</td></tr>", page);
             Assert.Contains("北京 12℃~-2℃ 晴 北风转西北风 3级", page);
