@@ -91,13 +91,27 @@ namespace WebScada.Tests
             Assert.Equal("broadcastAlarm", (string)alarm["M"]);
             // strictly above or below the limit: 3 and 10 raise nothing
             Assert.Equal("[[\"高水位\",\"3.00\",\"3.50\"],[\"低温\",\"10.00\",\"9.50\"]]", (string)alarm["A"][0]);
+        }
 
-            string history = station.Page("/CommonPage/StationHistoryData.aspx?StationSN=" + station.SN,
-                "StationSN=" + station.SN + "&StartDateTime=2026-01-15T07:00&EndDateTime=2026-01-15T09:00");
-            Assert.Contains("<th  data-channel='A1'>水位(m)</th>", history);
-            Assert.Contains("<th data-graph-skip='1' data-channel='K01'>泵</th>", history);
-            Assert.Contains("<td>3.5</td>", history);
-            Assert.Contains("id=\"chartControl\"", history);
+        [Fact]
+        public void HistoryQueriesInARowEachReturnTheirRows()
+        {
+            // each query posts the page's own form back to its URL, hidden StationSN included
+            string path = "/CommonPage/StationHistoryData.aspx?StationSN=" + station.SN;
+            string first = Query(path, station.Page(path), "07:00", "09:00");
+            Assert.Contains("<th  data-channel='A1'>水位(m)</th>", first);
+            Assert.Contains("<th data-graph-skip='1' data-channel='K01'>泵</th>", first);
+            Assert.Contains("<td>3.5</td>", first);
+            Assert.Contains("id=\"chartControl\"", first);
+            string second = Query(path, first, "08:00", "08:05");
+            Assert.Contains("<td>1.5</td>", second);
+            Assert.DoesNotContain("<td>3.5</td>", second);
+        }
+
+        private string Query(string path, string page, string start, string end)
+        {
+            string sn = Site.Id(page, "name=\"StationSN\" value=\"([^\"]*)\"");
+            return station.Page(path, "StationSN=" + sn + "&StartDateTime=2026-01-15T" + start + "&EndDateTime=2026-01-15T" + end);
         }
 
         [Fact]

@@ -7,7 +7,7 @@
 </head>
 <body>
     <form id="history" method="post">
-        <input type="hidden" name="StationSN" value="<%= HttpUtility.HtmlAttributeEncode(Request.Params["StationSN"]) %>" />
+        <input type="hidden" name="StationSN" value="<%= HttpUtility.HtmlAttributeEncode(Request.QueryString["StationSN"] ?? Request.Form["StationSN"]) %>" />
         <p>从 <input type="text" id="StartDateTime" runat="server" /> 到 <input type="text" id="EndDateTime" runat="server" /> <button type="submit">查询</button></p>
     </form>
     <div id="chartControl" runat="server" visible="false" style="width: 100%; height: 400px"></div>
@@ -22,7 +22,7 @@
                 if (i == 0 || th.getAttribute('data-graph-skip')) return;
                 series.push({
                     name: th.textContent, type: 'line', connectNulls: true,
-                    data: rows.map(function (tr) { var v = tr.cells[i].textContent; return [tr.cells[0].textContent.replace(/-/g, '/'), v === '' ? null : +v]; })
+                    data: rows.map(function (tr) { var v = tr.cells[i].textContent; return [new Date(tr.cells[0].textContent.replace(/-/g, '/')), v === '' ? null : +v]; })
                 });
             });
             echarts.init(chartElement).setOption({ tooltip: { trigger: 'axis' }, legend: {}, xAxis: { type: 'time' }, yAxis: { type: 'value' }, series: series });
