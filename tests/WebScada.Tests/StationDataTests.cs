@@ -166,7 +166,7 @@ namespace WebScada.Tests
             {
                 Assert.Contains("id=\"_QueryQueue\"", page);
                 Assert.DoesNotContain("listview", page);
-                Assert.DoesNotContain("downloadify", page);
+                Assert.DoesNotContain("id=\"downloadify\"", page);
             }
         }
 

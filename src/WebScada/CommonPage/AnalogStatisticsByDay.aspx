@@ -14,6 +14,7 @@
     <script type="text/javascript">
         sensorTree('<%= webSCADA.DAL.District.GetTreeView() %>', 'sensors');
         document.getElementById('report').onsubmit = function () { document.getElementById('_QueryQueue').value = queue('sensors'); };
+        downloadify();
     </script>
 </body>
 </html>

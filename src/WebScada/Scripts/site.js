@@ -85,3 +85,13 @@ function showAlarms(json) {
         list.insertBefore(li, list.firstChild);
     });
 }
+
+// Puts a link in a shown #downloadify that saves the page's report table as an .xls named after the page.
+function downloadify() {
+    var div = document.getElementById('downloadify'), table = document.querySelector('table.listview');
+    if (!div || !table) return;
+    var link = div.appendChild(document.createElement('a'));
+    link.textContent = '下载报表';
+    link.download = document.title + '.xls';
+    link.href = URL.createObjectURL(new Blob(['<html><head><meta charset="utf-8" /></head><body>' + table.outerHTML + '</body></html>'], { type: 'application/vnd.ms-excel' }));
+}
