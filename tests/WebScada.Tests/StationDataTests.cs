@@ -184,7 +184,10 @@ namespace WebScada.Tests
         [Fact]
         public void LeakageAnalysisSumsHoursOfACumulantAndItsChildren()
         {
-            string page = station.Page("/CommonPage/LeakageAnalysis.aspx?SensorID=" + station.P1, "StartDate=2026-01-15");
+            // posted as the page's form posts it: to its action, with its hidden SensorID
+            string form = station.Page("/CommonPage/LeakageAnalysis.aspx?SensorID=" + station.P1);
+            string page = station.Page("/CommonPage/" + Site.Id(form, "<form id=\"report\" method=\"post\" action=\"([^\"]*)\""),
+                "StartDate=2026-01-15&SensorID=" + Site.Id(form, "name=\"SensorID\"[^>]*value=\"([^\"]*)\""));
             Assert.Contains("<caption>站" + station.SN + " 流量 ", page);
             Assert.Contains("<tr><td>8</td><td>60.00</td><td>15.00</td><td></td><td></td></tr>", page);
             Assert.Contains("<tr><td>9</td><td></td><td></td><td></td><td></td></tr>", page);
