@@ -13,11 +13,21 @@
         <p>顺序 <input type="text" id="Sort" name="Sort" runat="server" value="0" /></p>
         <p><button id="btnSubmit" runat="server" type="submit">新增传感器</button> <span id="message"></span></p>
     </form>
+    <form id="parent" hidden="hidden">
+        <input type="hidden" name="sensorID" />
+        <p>父传感器ID(-1 清除) <input type="text" name="parentSensorID" /> <button type="submit" accesskey="UpdateParentSensorID">设置父传感器</button></p>
+    </form>
     <asp:Literal ID="lit" runat="server" />
     <script type="text/javascript">
         var sn = document.getElementById('StationSN');
         if (!sn.value) sn.value = new URLSearchParams(location.search).get('StationSN') || '';
         postForm('sensor', 'Handler/Sensor.ashx');
+        var id = document.getElementById('SensorID'), parentForm = document.getElementById('parent');
+        if (!id.disabled) {
+            parentForm.hidden = false;
+            parentForm.sensorID.value = id.value;
+            postForm('parent', 'Handler/Sensor.ashx');
+        }
     </script>
 </body>
 </html>
