@@ -28,7 +28,7 @@ namespace webSCADA.CommonPage
                     // An unknown station leaves the page empty rather than raising an error.
                     if (thead != null)
                     {
-                        stationName.InnerText = thead.StationName;
+                        stationName.InnerText = System.Web.HttpUtility.HtmlDecode(thead.StationName);
                         stationMeta.InnerText = $"采集间隔 {thead.CollectInterval}分钟 上发间隔 {thead.PostInterval}分钟";
 
                         // The station number rides in the caption's accesskey attribute, so client

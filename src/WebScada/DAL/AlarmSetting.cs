@@ -31,9 +31,7 @@ namespace webSCADA.DAL
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "usp_AlarmSetting_Create";
-                    // The name is HTML-encoded before storing, so encoded text counts against the
-                    // 50-character limit.
-                    cmd.Parameters.Add("@AlarmName", SqlDbType.NVarChar, 50).Value = HttpUtility.HtmlEncode(AlarmName);
+                    cmd.Parameters.Add("@AlarmName", SqlDbType.NVarChar, 50).Value = AlarmName;
                     cmd.Parameters.Add("@SensorID", SqlDbType.Int).Value = SensorID;
                     cmd.Parameters.Add("@AlarmType", SqlDbType.TinyInt).Value = AlarmType;
                     cmd.Parameters.Add("@LitmitValue", SqlDbType.Float).Value = LitmitValue;

@@ -56,9 +56,7 @@ namespace webSCADA.DAL
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "[dbo].[usp_District_Create]";
-                    // Name is HTML-encoded before storing; the encoded length counts against 50
-                    // characters.
-                    cmd.Parameters.Add("@DistrictName", SqlDbType.NVarChar, 50).Value = HttpUtility.HtmlEncode(DistrictName);
+                    cmd.Parameters.Add("@DistrictName", SqlDbType.NVarChar, 50).Value = DistrictName;
                     cmd.Parameters.Add("@ParentDistrictID", SqlDbType.Int).Value = ParentDistrictID;
                     con.Open();
                     return (decimal)cmd.ExecuteScalar();
@@ -107,8 +105,8 @@ namespace webSCADA.DAL
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandText = "[dbo].[usp_District_Update]";
                     cmd.Parameters.Add("@DistrictID", SqlDbType.Int).Value = DistrictID;
-                    // No size is given here, so the parameter length follows the encoded value.
-                    cmd.Parameters.Add("@DistrictName", SqlDbType.NVarChar).Value = HttpUtility.HtmlEncode(DistrictName);
+                    // No size is given here, so the parameter length follows the value.
+                    cmd.Parameters.Add("@DistrictName", SqlDbType.NVarChar).Value = DistrictName;
                     con.Open();
                     return cmd.ExecuteNonQuery() == 1;
                 }

@@ -283,16 +283,11 @@ namespace webSCADA.DAL
             {
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[usp_Sensor_Update]";
-                // Values read through GetBySensorID are already HTML-encoded, so calling Update on
-                // such an entity encodes them again. For example, "a&b" is stored as
-                // "a&amp;amp;b".
-                cmd.Parameters.Add("@SensorName", SqlDbType.NVarChar, 20).Value = HttpUtility.HtmlEncode(this.SensorName);
-                // The NVarChar sizes cut the encoded text, not the raw text, so encoding can make
-                // a value longer than the limit. For example, a channel "K&1" becomes "K&amp;1",
-                // longer than 3 characters.
-                cmd.Parameters.Add("@Channel", SqlDbType.NVarChar, 3).Value = HttpUtility.HtmlEncode(this.Channel);
+                // Values are stored as entered; the getters HTML-encode them on reading.
+                cmd.Parameters.Add("@SensorName", SqlDbType.NVarChar, 20).Value = this.SensorName;
+                cmd.Parameters.Add("@Channel", SqlDbType.NVarChar, 3).Value = this.Channel;
                 cmd.Parameters.Add("@StationSN", SqlDbType.Int).Value = this.StationSN;
-                cmd.Parameters.Add("@Unit", SqlDbType.NVarChar, 10).Value = HttpUtility.HtmlEncode(this.Unit);
+                cmd.Parameters.Add("@Unit", SqlDbType.NVarChar, 10).Value = this.Unit;
                 cmd.Parameters.Add("@Sort", SqlDbType.Int).Value = this.Sort;
                 cmd.Parameters.Add("@SensorID", SqlDbType.Int).Value = SensorID;
                 conn.Open();
@@ -329,10 +324,10 @@ namespace webSCADA.DAL
             {
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[usp_Sensor_Create]";
-                cmd.Parameters.Add("@SensorName", SqlDbType.NVarChar, 20).Value = HttpUtility.HtmlEncode(SensorName);
-                cmd.Parameters.Add("@Channel", SqlDbType.NVarChar, 3).Value = HttpUtility.HtmlEncode(Channel);
+                cmd.Parameters.Add("@SensorName", SqlDbType.NVarChar, 20).Value = SensorName;
+                cmd.Parameters.Add("@Channel", SqlDbType.NVarChar, 3).Value = Channel;
                 cmd.Parameters.Add("@StationSN", SqlDbType.Int).Value = StationSN;
-                cmd.Parameters.Add("@Unit", SqlDbType.NVarChar, 10).Value = HttpUtility.HtmlEncode(Unit);
+                cmd.Parameters.Add("@Unit", SqlDbType.NVarChar, 10).Value = Unit;
                 cmd.Parameters.Add("@Sort", SqlDbType.Int).Value = Sort;
                 conn.Open();
                 // A -1 means a sensor with this channel already exists on the station. Any code

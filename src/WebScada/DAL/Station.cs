@@ -247,8 +247,8 @@ namespace webSCADA.DAL
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.CommandText = "[dbo].[usp_Station_Update]";
                     cmd.Parameters.Add("@StationSN", SqlDbType.Int).Value = this.StationSN;
-                    cmd.Parameters.Add("@StationName", SqlDbType.NVarChar, 50).Value = HttpUtility.HtmlEncode(this.StationName);
-                    cmd.Parameters.Add("@EquipmentName", SqlDbType.NVarChar, 50).Value = HttpUtility.HtmlEncode(this.EquipmentName);
+                    cmd.Parameters.Add("@StationName", SqlDbType.NVarChar, 50).Value = this.StationName;
+                    cmd.Parameters.Add("@EquipmentName", SqlDbType.NVarChar, 50).Value = this.EquipmentName;
                     cmd.Parameters.Add("@DistrictID", SqlDbType.Int).Value = this.DistrictID;
                     cmd.Parameters.Add("@PostInterval", SqlDbType.Int).Value = this.PostInterval;
                     cmd.Parameters.Add("@CollectInterval", SqlDbType.Int).Value = this.CollectInterval;
@@ -279,8 +279,8 @@ namespace webSCADA.DAL
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.CommandText = "[dbo].[usp_Station_Create]";
                     cmd.Parameters.Add("@StationSN", SqlDbType.Int).Value = this.StationSN;
-                    cmd.Parameters.Add("@StationName", SqlDbType.NVarChar, 50).Value = HttpUtility.HtmlEncode(this.StationName);
-                    cmd.Parameters.Add("@EquipmentName", SqlDbType.NVarChar, 50).Value = HttpUtility.HtmlEncode(this.EquipmentName);
+                    cmd.Parameters.Add("@StationName", SqlDbType.NVarChar, 50).Value = this.StationName;
+                    cmd.Parameters.Add("@EquipmentName", SqlDbType.NVarChar, 50).Value = this.EquipmentName;
                     cmd.Parameters.Add("@DistrictID", SqlDbType.Int).Value = this.DistrictID;
                     cmd.Parameters.Add("@PostInterval", SqlDbType.Int).Value = this.PostInterval;
                     cmd.Parameters.Add("@CollectInterval", SqlDbType.Int).Value = this.CollectInterval;

@@ -268,12 +268,12 @@ namespace webSCADA.DAL
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.CommandText = "[dbo].[usp_User_Update]";
                     cmd.Parameters.Add("@UserID", System.Data.SqlDbType.Int).Value = UserID;
-                    cmd.Parameters.Add("@Name", System.Data.SqlDbType.NVarChar, 10).Value = HttpUtility.HtmlEncode(Name);
+                    cmd.Parameters.Add("@Name", System.Data.SqlDbType.NVarChar, 10).Value = Name;
                     if (Password == null)
                         cmd.Parameters.Add("@Password", System.Data.SqlDbType.NChar, 40).Value = DBNull.Value;
                     else
                         cmd.Parameters.Add("@Password", System.Data.SqlDbType.NChar, 40).Value = BLL.Common.GetSHA1Password(Password);
-                    cmd.Parameters.Add("@Role", System.Data.SqlDbType.NVarChar, 20).Value = HttpUtility.HtmlEncode(Role);
+                    cmd.Parameters.Add("@Role", System.Data.SqlDbType.NVarChar, 20).Value = Role;
                     conn.Open();
                     return cmd.ExecuteNonQuery() == 1;
                 }
@@ -289,10 +289,10 @@ namespace webSCADA.DAL
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.CommandText = "[dbo].[usp_User_Create]";
-                    cmd.Parameters.Add("@Name", System.Data.SqlDbType.NVarChar).Value = HttpUtility.HtmlEncode(Name);
+                    cmd.Parameters.Add("@Name", System.Data.SqlDbType.NVarChar).Value = Name;
                     cmd.Parameters.Add("@LoginName", System.Data.SqlDbType.NVarChar).Value = LoginName;
                     cmd.Parameters.Add("@Password", System.Data.SqlDbType.NVarChar).Value = BLL.Common.GetSHA1Password(Password);
-                    cmd.Parameters.Add("@Role", System.Data.SqlDbType.NVarChar).Value = HttpUtility.HtmlEncode(Role);
+                    cmd.Parameters.Add("@Role", System.Data.SqlDbType.NVarChar).Value = Role;
                     conn.Open();
                     int ret_v = (int)cmd.ExecuteScalar();
                     switch (ret_v)

@@ -23,7 +23,7 @@ namespace webSCADA.ProtectedPage
                     var sensor = DAL.Sensor.GetBySensorID(id);
                     if (sensor != null)
                     {
-                        this.caption.InnerText = string.Format("新增 {0} {1} 报警设置", sensor.StationName, sensor.SensorName);
+                        this.caption.InnerText = string.Format("新增 {0} {1} 报警设置", global::System.Web.HttpUtility.HtmlDecode(sensor.StationName), global::System.Web.HttpUtility.HtmlDecode(sensor.SensorName));
                         this.SensorID.Value = id.ToString();
                     }
                     else

@@ -30,11 +30,11 @@ namespace webSCADA.ProtectedPage
                         // not post a key.
                         SensorID.Disabled = false;
                         SensorID.Value = model.SensorID.ToString();
-                        SensorName.Value = global::System.Web.HttpUtility.HtmlEncode(model.SensorName);
-                        Channel.Value = global::System.Web.HttpUtility.HtmlEncode(model.Channel);
-                        Unit.Value = global::System.Web.HttpUtility.HtmlEncode(model.Unit);
+                        SensorName.Value = global::System.Web.HttpUtility.HtmlDecode(model.SensorName);
+                        Channel.Value = global::System.Web.HttpUtility.HtmlDecode(model.Channel);
+                        Unit.Value = global::System.Web.HttpUtility.HtmlDecode(model.Unit);
                         Sort.Value = model.Sort.ToString();
-                        StationName.InnerText = model.StationName;
+                        StationName.InnerText = global::System.Web.HttpUtility.HtmlDecode(model.StationName);
                         StationSN.Value = model.StationSN.ToString();
                     }
                 }

@@ -18,9 +18,9 @@ namespace webSCADA.ProtectedPage
                 if (int.TryParse(Request.QueryString.Get("StationSN"), out int stationSN))
                 {
                     string stationName = Request.QueryString.Get("StationName");
-                    // The station name comes from the query string and is HTML-encoded before
+                    // The station name comes from the query string; InnerText encodes it for
                     // display.
-                    if (!string.IsNullOrWhiteSpace(stationName)) this.caption.InnerText = string.Format("传感器管理({0})", HttpUtility.HtmlEncode(stationName));
+                    if (!string.IsNullOrWhiteSpace(stationName)) this.caption.InnerText = string.Format("传感器管理({0})", stationName);
                     this.rep.DataSource = DAL.Sensor.GetsByStationSN(stationSN);
                     this.rep.DataBind();
                 }

@@ -27,7 +27,7 @@ namespace webSCADA.ProtectedPage
                         StationID.Disabled = false;
                         StationID.Value = model.StationID.ToString();
                         StationSN.Value = model.StationSN.ToString();
-                        StationName.Value = model.StationName;
+                        StationName.Value = global::System.Web.HttpUtility.HtmlDecode(model.StationName);
                         // If the stored equipment name is not among the select options, no option
                         // is selected and the select shows its default.
                         ListItem li = EquipmentName.Items.FindByValue(model.EquipmentName);
@@ -36,7 +36,7 @@ namespace webSCADA.ProtectedPage
                         CollectInterval.Value = model.CollectInterval.ToString();
                         // The district name is display-only. The hidden DistrictID carries the
                         // value that is posted.
-                        DistrictName.InnerText = model.DistrictName;
+                        DistrictName.InnerText = global::System.Web.HttpUtility.HtmlDecode(model.DistrictName);
                         DistrictID.Value = model.DistrictID.ToString();
                         // Coordinates are formatted with the server's current culture, so the
                         // decimal separator depends on it.

@@ -17,7 +17,7 @@
                     <td><%# Eval("PostInterval") %></td>
                     <td><%# Eval("CollectInterval") %></td>
                     <td>
-                        <a href="SensorList.aspx?StationSN=<%# Eval("StationSN") %>&amp;StationName=<%# Eval("StationName") %>">传感器</a>
+                        <a href="SensorList.aspx?StationSN=<%# Eval("StationSN") %>&amp;StationName=<%# HttpUtility.UrlEncode(HttpUtility.HtmlDecode((string)Eval("StationName"))) %>">传感器</a>
                         <a href="AlarmSettings.aspx?StationSN=<%# Eval("StationSN") %>">报警设置</a>
                         <a href="#" onclick="post('Handler/Station.ashx', 'Delete', { StationID: '<%# Eval("StationID") %>' }, function () { location.reload(); }); return false;">删除</a>
                     </td>

@@ -29,8 +29,8 @@ namespace webSCADA.ProtectedPage
                         btnSubmit.Attributes.Add("accesskey", "Update");
                         this.UserID.Disabled = false;
                         this.UserID.Value = model.UserID.ToString();
-                        this.Name.Value = global::System.Web.HttpUtility.HtmlEncode(model.Name);
-                        this.LoginName.Value = global::System.Web.HttpUtility.HtmlEncode(model.LoginName);
+                        this.Name.Value = global::System.Web.HttpUtility.HtmlDecode(model.Name);
+                        this.LoginName.Value = global::System.Web.HttpUtility.HtmlDecode(model.LoginName);
                         // The login name is shown but cannot be edited. The handler also ignores
                         // it on update.
                         this.LoginName.Disabled = true;

@@ -76,12 +76,12 @@ function showPacket(json, block) {
     });
 }
 
-// Shows the alarms of a broadcastAlarm: [name, limit, value] rows.
+// Shows the alarms of a broadcastAlarm: [name, limit, value] rows; the name comes HTML-encoded.
 function showAlarms(json) {
     var list = document.getElementById('alarms');
     JSON.parse(json).forEach(function (a) {
         var li = document.createElement('li');
-        li.textContent = new Date().toLocaleTimeString() + ' ' + a[0] + ' 限值 ' + a[1] + ' 测量值 ' + a[2];
+        li.innerHTML = new Date().toLocaleTimeString() + ' ' + a[0] + ' 限值 ' + a[1] + ' 测量值 ' + a[2];
         list.insertBefore(li, list.firstChild);
     });
 }

@@ -80,9 +80,7 @@ namespace webSCADA.ProtectedPage.Handler
             string Role = context.Request.Form.Get("Role");
             if (string.IsNullOrWhiteSpace(Role)) return "必须选择一个角色";
             if (!Common.Roles.ContainsKey(Role)) return "角色不在允许的范围内";
-            // Name and Role are HTML-encoded before storage, so stored values hold entities, not
-            // raw text.
-            DAL.User model = new DAL.User() { Name = HttpUtility.HtmlEncode(Name), Role = HttpUtility.HtmlEncode(Role) };
+            DAL.User model = new DAL.User() { Name = Name, Role = Role };
             string Password = context.Request.Form.Get("Password");
             if (action == AllowedAction.Create)
             {
