@@ -25,7 +25,7 @@ namespace WebScada.Tests
         {
             var before = DateTime.Now;
             var packet = new PacketsProtocol("TM:15/01/2026,08:00:00;STA:3;A1:4;");
-            Assert.Equal(new DateTime(2026, 1, 15, 8, 0, 0), packet.Interval[0]);
+            Assert.True(packet.Interval[0] >= before);
             var single = new PacketsProtocol("TM:15/01/2026,08:00:00;STA:3;D:0;T:2;A1:4|5;");
             Assert.True(single.Interval[1] >= before);
             Assert.Equal(single.Interval[0], single.Interval[1]);

@@ -44,6 +44,8 @@ namespace webSCADA.BLL
             //格式化TM部分
             string TM = match.Value.Replace("TM:", "").Replace(";", "").Replace(",", " ");
             string[] array = TM.Split('/');
+            if (array.Length < 3)
+                throw new ArgumentException("TM部分格式错误", "data");
             string dateTimeString = string.Format("{0}/{1}/{2}", array[1], array[0], array[2]);
 
             //检查TM的值是否有效的日期格式
@@ -67,7 +69,7 @@ namespace webSCADA.BLL
                 {
                     string head = arr[0];
                     string body = arr[1];
-                    if (head == "STA") _TM = DateTime.Now;
+                    if (head == "STA") _Interval[0] = _TM = DateTime.Now;
 
                     if (head == "STA" || head == "STB")
                     {
