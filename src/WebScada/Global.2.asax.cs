@@ -31,7 +31,7 @@ namespace webSCADA
                 Name = "管理员",
                 LoginName = "admin",
                 Role = "Administrator", // 数据库管理员权限
-                Password = "123456"
+                Password = System.Configuration.ConfigurationManager.AppSettings["adminPassword"]
             };
             // This runs on every application start, so Create must tolerate an existing admin
             // account.

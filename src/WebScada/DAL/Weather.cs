@@ -23,7 +23,7 @@ namespace webSCADA.DAL
                         Priority = CacheItemPriority.Default
                     };
                 DateTime absoluteDate = DateTime.Now.AddDays(1);
-                policy.AbsoluteExpiration = new DateTimeOffset(absoluteDate.Year, absoluteDate.Month, absoluteDate.Day, 0, 0, 0, TimeSpan.Zero);
+                policy.AbsoluteExpiration = new DateTimeOffset(absoluteDate.Date);
                 memoryCache.Set(city, weather, policy);
             }
             return weather;

@@ -38,6 +38,7 @@ namespace webSCADA.CommonPage.Handler
             catch (Exception ex)
             {
                 string msg = ex.Message;
+                context.Response.StatusCode = 500;
             }
             finally
             {
