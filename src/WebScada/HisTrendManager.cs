@@ -103,8 +103,9 @@ namespace WebScada
                             dictTrends[groupname] = trendinfo.ToArray();
                         }
                     }
-                    catch
+                    catch (Exception err)
                     {
+                        Env.Current.Logger.LogError("HisTrendManager", err.ToString());
                     }
                 }
             }

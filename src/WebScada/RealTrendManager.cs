@@ -99,8 +99,9 @@ namespace WebScada
                             dictTrends[groupname] = trendinfo.ToArray();
                         }
                     }
-                    catch
+                    catch (Exception err)
                     {
+                        Env.Current.Logger.LogError("RealTrendManager", err.ToString());
                     }
                 }
             }

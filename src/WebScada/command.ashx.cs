@@ -25,7 +25,7 @@ namespace WebScada
             string value = context.Request.Form["value"];//提交值
             state s = new state();
 
-            if (!string.IsNullOrEmpty(command) && !string.IsNullOrEmpty(tagname))
+            if (!string.IsNullOrEmpty(command) && !string.IsNullOrEmpty(tagname) && Global.LoggedIn(context))
             {
                 if (command == "writetag")//写值
                 {

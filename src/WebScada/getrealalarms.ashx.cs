@@ -5,7 +5,7 @@ namespace WebScada
     /// <summary>
     /// 返回实时报警数据
     /// </summary>
-    public class getrealalarms : IHttpHandler
+    public class getrealalarms : IHttpHandler, System.Web.SessionState.IRequiresSessionState
     {
         public void ProcessRequest(HttpContext context)
         {
@@ -13,11 +13,12 @@ namespace WebScada
             {
                 context.Response.StatusCode = 200;
                 context.Response.ContentType = "application/json";
-                if (context.Request.Form["ack"] != null)
+                bool loggedIn = Global.LoggedIn(context);
+                if (context.Request.Form["ack"] != null && loggedIn)
                 {
                     //确认一条报警
                     int id = -1;
-                    int.TryParse(context.Request.Form["ack"], out id);
+                    if (!int.TryParse(context.Request.Form["ack"], out id)) id = -1;
                     if (id >= 0)
                     {
                         Env.Current.AlarmManager.Ack(id);
@@ -37,7 +38,7 @@ namespace WebScada
                 }
 
                 //获取所有的报警
-                if (Env.Current != null)
+                if (Env.Current != null && loggedIn)
                 {
                     string result = Env.Current.AlarmManager.GetAlarms(count, area);
                     context.Response.Write(result);

@@ -43,11 +43,11 @@ namespace WebScada
                 if (!string.IsNullOrEmpty(tags))
                 {
                     TrendData trendData = new TrendData(); 
-                    trendData.login = 1;
+                    trendData.login = Global.LoggedIn(context) ? 1 : 0;
                     string[] names = tags.Split(',');
                     if (names.Length > 0)
                     {
-                        foreach (string t in names)
+                        foreach (string t in trendData.login == 1 ? names : new string[0])
                         {
                             BaseChannel channel = Env.Current.GetChannel(t);
                             if (channel != null)

@@ -30,8 +30,9 @@ namespace WebScada
             {
                 context.Response.StatusCode = 200;
                 context.Response.ContentType = "application/json";
-                BaseChannel[] channels = Env.Current.Channels;
+                BaseChannel[] channels = Global.LoggedIn(context) ? Env.Current.Channels : new BaseChannel[0];
                 TagsTable result = new TagsTable();
+                result.login = Global.LoggedIn(context) ? "1" : "0";
                 List<Tag> st = new List<Tag>();
                 foreach (BaseChannel channel in channels)
                 {

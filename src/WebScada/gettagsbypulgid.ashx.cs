@@ -36,7 +36,7 @@ namespace WebScada
                 {
                     TagNames result = new TagNames();
                     List<string> names = new List<string>();
-                    BaseChannel[] channels = Env.Current.Channels;
+                    BaseChannel[] channels = Global.LoggedIn(context) ? Env.Current.Channels : new BaseChannel[0];
                     foreach (BaseChannel channel in channels)
                     {
                         if (channel.PlugId.Equals(plugid, StringComparison.OrdinalIgnoreCase))

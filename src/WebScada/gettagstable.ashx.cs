@@ -19,7 +19,7 @@ namespace WebScada
             context.Response.ContentType = "application/json";
             try
             {
-                BaseChannel[] channels = Env.Current.Channels;
+                BaseChannel[] channels = Global.LoggedIn(context) ? Env.Current.Channels : new BaseChannel[0];
                 string strValue = ""; //变量值
                 string strTime = "";//变量时间
 
@@ -48,7 +48,13 @@ namespace WebScada
                     }
                 }
 
+                if (rows < 1)
+                {
+                    rows = 20;
+                }
+
                 TagsTable result = new TagsTable();
+                result.login = Global.LoggedIn(context) ? "1" : "0";
                 List<TagValue> st = new List<TagValue>();
                 if (channels.Length > 0)
                 {
@@ -62,6 +68,11 @@ namespace WebScada
                     if (page > endpage)
                     {
                         page = endpage;
+                    }
+
+                    if (page < 1)
+                    {
+                        page = 1;
                     }
 
                     int showpage = (page - 1) * rows;
@@ -95,6 +106,7 @@ namespace WebScada
                         }
 
                         //变量更新时间
+                        strTime = "";
                         if (channel.ModifyTime > DateTime.MinValue)
                         {
                             strTime = channel.ModifyTime.ToString("yyyy-M-d HH:mm:ss");

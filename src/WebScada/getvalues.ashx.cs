@@ -30,7 +30,8 @@ namespace WebScada
                 
                 if (!string.IsNullOrEmpty(strChannel))
                 {
-                    string[] channels = strChannel.Split(',');//分割成数组
+                    bool loggedIn = Global.LoggedIn(context);
+                    string[] channels = loggedIn ? strChannel.Split(',') : new string[0];//分割成数组
                     TagsTable result = new TagsTable();
                     List<TagValue> st = new List<TagValue>();
                     result.time =  DateTime.Now.ToString("yyyy-M-d HH:m:s");
@@ -108,7 +109,7 @@ namespace WebScada
 
                         }
                     }
-                    result.login = "1";
+                    result.login = loggedIn ? "1" : "0";
                     result.rows = st.ToArray();
                     result.total = st.Count;
                     JavaScriptSerializer serialize = new JavaScriptSerializer();

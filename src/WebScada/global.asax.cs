@@ -14,6 +14,15 @@ namespace WebScada
                 return Properties.Settings.Default.Login;
             }
         }
+        /// <summary>
+        /// True when the Login setting is off or the session has logged in through login.ashx;
+        /// the handlers answer no tag data and take no command otherwise.
+        /// </summary>
+        public static bool LoggedIn(HttpContext context)
+        {
+            return !NeedLogin || context.Session["user"] != null;
+        }
+
         protected void Application_Start(object sender, EventArgs e)
         {
             lock (this)

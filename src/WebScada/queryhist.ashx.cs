@@ -10,7 +10,7 @@ namespace WebScada
     /// <summary>
     /// 查询变量历史数据并返回
     /// </summary>
-    public class queryhist : IHttpHandler
+    public class queryhist : IHttpHandler, System.Web.SessionState.IRequiresSessionState
     {
         private class histvalue
         {
@@ -32,14 +32,14 @@ namespace WebScada
             string tags = context.Request.Form["tags"];//查询的变量
 
             List<hist> histdatalist = new List<hist>();
-            if (!string.IsNullOrEmpty(tm) && !string.IsNullOrEmpty(len) && !string.IsNullOrEmpty (tags))
+            if (!string.IsNullOrEmpty(tm) && !string.IsNullOrEmpty(len) && !string.IsNullOrEmpty (tags) && Global.LoggedIn(context))
             {
                 int while_second = 3600;
                 tags = tags.ToLower();
                 int count = 1;
-                int.TryParse(len, out while_second);
+                if (!int.TryParse(len, out while_second)) while_second = 3600;
                 DateTime startTime = DateTime.Now.AddHours(-1);
-                DateTime.TryParse(tm, out startTime);
+                if (!DateTime.TryParse(tm, out startTime)) startTime = DateTime.Now.AddHours(-1);
                 //查询的变量列表
                 string[] historytags= tags.Split(',');
                 if (historytags.Length > 0)

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Linq;
 using System.Text;
+using System.Web;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -101,7 +103,8 @@ namespace WebScada.Tests
                 Process(client, "<channels>" +
                     "<channel name='b' pluginid='t' type='System.Boolean' " + attributes + "/>" +
                     "<channel name='i' pluginid='t' type='System.Int32' " + attributes + "/>" +
-                    "<channel name='s' pluginid='t' type='System.String' " + attributes + "/></channels>");
+                    "<channel name='s' pluginid='t' type='System.String' " + attributes + "/>" +
+                    "<channel name='n' pluginid='t' type='System.Int32' " + attributes + "/></channels>");
                 Process(client, "<tagvalues>" +
                     "<tagvalue id='t.b' v='1' s='1' a='1' t='2026-01-02 03:04:05'/>" +
                     "<tagvalue id='t.i' v='42' s='1' a='0' t='2026-01-02 03:04:05'/>" +
@@ -116,6 +119,13 @@ namespace WebScada.Tests
                     "<tagvalue id='t.i' v='x' s='1' a='0' t='2026-01-02 03:04:06'/></tagvalues>");
                 Assert.Equal(false, Env.Current.GetChannel("t.b").Value);
                 Assert.Equal(42, Env.Current.GetChannel("t.i").Value);
+
+                // the tag table gives a tag never updated no time, even after an updated one
+                var writer = new StringWriter();
+                new gettagstable().ProcessRequest(new HttpContext(new HttpRequest("", "http://localhost/gettagstable.ashx", "page=1&rows=100"), new HttpResponse(writer)));
+                var rows = (JArray)JObject.Parse(writer.ToString())["rows"];
+                Assert.Equal("2026-1-2 03:04:05", (string)rows.Single(r => (string)r["id"] == "t.s")["time"]);
+                Assert.Equal("", (string)rows.Single(r => (string)r["id"] == "t.n")["time"]);
             }
             finally
             {

@@ -191,11 +191,31 @@ namespace WebScada.Tests
                 using (var client = Site.Client(timeout: 5))
                 {
                     Until(() => client.GetAsync("/logview.aspx").Result.StatusCode == HttpStatusCode.Redirect);
+                    // Without a login the handlers take no command and answer no tag data.
+                    Site.Post("/command.ashx", "command=writetag&tagname=plc1.counter&value=-1", client);
+                    Assert.Equal("[]", Site.Post("/queryhist.ashx", "tm=2026-1-1&len=60&tags=plc1.pressure", client));
+                    var data = JObject.Parse(client.GetStringAsync("/getrealdatas.ashx?tags=plc1.pressure").Result);
+                    Assert.Equal(0, (int)data["login"]);
+                    Assert.Empty((JArray)data["names"]);
+                    Assert.Equal("0", (string)JObject.Parse(client.GetStringAsync("/getvalues.ashx?tags=plc1.counter").Result)["login"]);
+                    Assert.Equal("", Site.Post("/getrealalarms.ashx", "count=5&ack=0", client));
                     Assert.EndsWith("/mlogin.html", client.GetAsync("/alarmview.aspx").Result.Headers.Location.ToString());
                     client.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (X11; Linux x86_64)");
                     Assert.EndsWith("/login.html", client.GetAsync("/realtrend.aspx").Result.Headers.Location.ToString());
                     Until(() => Site.Post("/login.ashx", "user=admin&pwd=admin123", client) == "{\"login\":1}");
                     Assert.Equal(HttpStatusCode.OK, client.GetAsync("/logview.aspx").Result.StatusCode);
+                    Assert.NotEqual("-1", (string)JObject.Parse(client.GetStringAsync("/getvalues.ashx?tags=plc1.counter").Result)["rows"][0]["value"]);
+                    // An alarm stays unacknowledged by a client without a login.
+                    Site.Post("/command.ashx", "command=writetag&tagname=plc1.temperature&value=95", client);
+                    Until(() => Site.Post("/getrealalarms.ashx", "count=5&area=1", client).Contains("\"state\":\"High\""));
+                    Site.Post("/getrealalarms.ashx", "ack=0");
+                    Thread.Sleep(1000);
+                    Assert.Equal(0, (int)JObject.Parse(Site.Post("/getrealalarms.ashx", "count=5&area=1", client))["values"][0]["ack"]);
+                    Site.Post("/command.ashx", "command=writetag&tagname=plc1.temperature&value=20", client);
+                    Until(() => Site.Post("/getrealalarms.ashx", "count=5&area=1", client).Contains("\"state\":\"Normal\""));
+                    Site.Post("/getrealalarms.ashx", "ack=0", client);
+                    Until(() => (int)JObject.Parse(Site.Post("/getrealalarms.ashx", "count=5&area=1", client))["count"] == 0);
+                    Thread.Sleep(1000); // until the stand-in took the acknowledgement
                 }
             }
             finally
