@@ -126,7 +126,7 @@ namespace WebScada
                             }
                             histdatalist.Add(h1);
                         }
-                        
+                        query.Close();
                     }
                 }
             }
