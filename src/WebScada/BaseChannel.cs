@@ -409,9 +409,8 @@ namespace WebScada
                   // flagging a state change.
                   m_value = m_defaultValue;
                   
-                  if (Type != typeof(object))
+                  if (m_defaultValue != null && Type != typeof(object))
                   {
-                      // Throws if the default is null, leaving the write lock held.
                       m_type = m_defaultValue.GetType();
                   }
                   m_status = ChannelStatusFlags.Unknown;
@@ -419,8 +418,7 @@ namespace WebScada
 
               
               m_modifyTime = externalTime;
-              // On the first update the old value is null, so it always counts as a change, and
-              // the typed caches are not refreshed here.
+              // On the first update the old value is null, so it always counts as a change.
               if (old != null)
               {
                   bool numberval = IsNumber(m_type);
@@ -463,6 +461,7 @@ namespace WebScada
               }
               else
               {
+                  ConvertValueType();
                   hasValueChange = true;
               }
               

@@ -97,8 +97,8 @@ namespace WebScada
             get { return realtrendManager; }
         }
         /// <summary>
-        /// The shared tcpquery is not stopped here, and the short-name and list collections are not
-        /// cleared.
+        /// The shared tcpquery is closed after its poll thread stops; the short-name and list
+        /// collections are not cleared.
         /// </summary>
         public static void Deinitialize()
         {
@@ -113,6 +113,10 @@ namespace WebScada
                 if (environmentInstance.querythread != null)
                 {
                     environmentInstance.querythread.Stop();
+                }
+                if (environmentInstance.tcpquery != null)
+                {
+                    environmentInstance.tcpquery.Close();
                 }
                 environmentInstance = null;
             }

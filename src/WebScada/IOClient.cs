@@ -9,6 +9,7 @@ namespace WebScada
     using System.Web.Script.Serialization;
     using System.Xml;
     using System.Collections.Generic;
+    using System.Globalization;
     using WebScada.Properties;
     using Timer = System.Threading.Timer;
 
@@ -98,6 +99,7 @@ namespace WebScada
                 }
                 catch
                 {
+                    tcpclient.Close();
                     return false;
                 }
 
@@ -189,7 +191,8 @@ namespace WebScada
                     try
                     {
                         tcpclient.ReceiveTimeout = 120000;
-                        int count = tcpclient.GetStream().Read(buffer, 0, 10);
+                        int count = 0, got;
+                        while (count < 10 && (got = tcpclient.GetStream().Read(buffer, count, 10 - count)) > 0) count += got;
                         if (count == 10)
                         {
                             using (MemoryStream zipmem = new MemoryStream())
@@ -205,6 +208,7 @@ namespace WebScada
                                             {
                                                 int readlen = tcpclient.GetStream().Read(
                                                     buffer, 0, datalen);
+                                                if (readlen == 0) throw new IOException("Connection closed");
                                                 zipmem.Write(buffer, 0, readlen);
                                                 datalen -= readlen;
                                             }
@@ -212,6 +216,7 @@ namespace WebScada
                                             {
                                                 int readlen = tcpclient.GetStream().Read(
                                                     buffer, 0, BUFFERLEN);
+                                                if (readlen == 0) throw new IOException("Connection closed");
                                                 zipmem.Write(buffer, 0, readlen);
                                                 datalen -= readlen;
                                             }
@@ -254,6 +259,7 @@ namespace WebScada
                     {
                         this.SetBadChannel();
                         tcpclient.Close();
+                        badcount = 0;
                     }
                 }
                 else
@@ -304,7 +310,6 @@ namespace WebScada
                         {
                             this.lstChannels.Clear();
                         
-                            this.tags = false;
                             XmlNode xnroot = doc.SelectSingleNode("channels");
                             if (xnroot != null)
                             {
@@ -315,12 +320,12 @@ namespace WebScada
                                     info.name = xn.Attributes["name"].Value;
                                     info.plugid = xn.Attributes["pluginid"].Value;
                                     info.level = int.Parse(xn.Attributes["level"].Value);
-                                    info.rangeMax = double.Parse(xn.Attributes["rangemax"].Value);
-                                    info.rangeMin = double.Parse(xn.Attributes["rangemin"].Value);
+                                    info.rangeMax = double.Parse(xn.Attributes["rangemax"].Value, CultureInfo.InvariantCulture);
+                                    info.rangeMin = double.Parse(xn.Attributes["rangemin"].Value, CultureInfo.InvariantCulture);
                                     info.unit = xn.Attributes["unit"].Value;
                                     info.readOnly = bool.Parse(xn.Attributes["readonly"].Value);
                                     info.dataType = System.Type.GetType(xn.Attributes["type"].Value);
-                                    info.deadzone = double.Parse(xn.Attributes["deadzone"].Value);
+                                    info.deadzone = double.Parse(xn.Attributes["deadzone"].Value, CultureInfo.InvariantCulture);
                                     info.description = xn.Attributes["desc"].Value;
                                     info.digcount = int.Parse(xn.Attributes["digcount"].Value);
                                     info.enableStore = bool.Parse(xn.Attributes["store"].Value);
@@ -329,6 +334,7 @@ namespace WebScada
                                     lstChannels.Add(c);
                                 }
                             }
+                            this.tags = false;
                         }
                         else
                         {
@@ -373,27 +379,33 @@ namespace WebScada
                                                 }
                                                 else if (s != "")
                                                 {
-                                                    object value = Convert.ChangeType(s, c.Type);
+                                                    object value = Convert.ChangeType(s, c.Type, CultureInfo.InvariantCulture);
                                                     c.DoUpdate(value, timestamp, (ChannelStatusFlags)flag, alarm);
                                                 }
                                             }
-                                            catch (Exception)
+                                            catch (Exception exception)
                                             {
-
+                                                Log(Logger.Severity.Warning, name + ":" + exception.Message);
                                             }
                                         }
                                     }
-                                    catch (Exception)
+                                    catch (Exception exception)
                                     {
+                                        Log(Logger.Severity.Warning, exception.Message);
                                     }
                                 }
                             }
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception exception)
                 {
-
+                    Log(Logger.Severity.Error, exception.Message);
+                    // A channel list that could not be read is asked for again on a new login.
+                    if (tags)
+                    {
+                        tcpclient.Close();
+                    }
                 }
 
                 doc.RemoveAll();
@@ -403,7 +415,9 @@ namespace WebScada
         private bool WriteChannel()
         {
             bool b = true;
-            if (tcpclient != null && tcpclient.Client != null && tcpclient.Connected)
+            TcpClient client = tcpclient;
+            Socket socket = client != null ? client.Client : null;
+            if (socket != null && socket.Connected)
             {
                 try
                 {
@@ -436,8 +450,14 @@ namespace WebScada
                                 ack.param1 = serialiser.Serialize(vlist.ToArray());
                             }
 
-                            writeChannels.Clear();
-                            SendText(serialiser.Serialize(ack), tcpclient.GetStream());
+                            if (SendText(serialiser.Serialize(ack), client.GetStream()))
+                            {
+                                writeChannels.Clear();
+                            }
+                            else
+                            {
+                                b = false;
+                            }
                         }
                     }
                     finally

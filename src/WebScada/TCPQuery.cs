@@ -52,6 +52,7 @@ namespace WebScada
                     head.CopyTo(lenBytes, 0);
                     bytes.CopyTo(lenBytes, 4);
                     stream.Write(lenBytes, 0, lenBytes.Length);
+                    hr = true;
                 }
                 catch(Exception err)
                 {
@@ -92,7 +93,7 @@ namespace WebScada
 
         public void Close()
         {
-            if (client.Connected)
+            if (client != null)
             {
                 client.Close();
             }
@@ -154,6 +155,7 @@ namespace WebScada
                                             if (sw.ElapsedMilliseconds > 30000)//超时30秒
                                             {
                                                 Trace.WriteLine("Time Out");
+                                                client.Close();
                                                 break;
                                             }
                                             Thread.Sleep(100);
@@ -183,8 +185,9 @@ namespace WebScada
                         }
                     }
                 }
-                catch
+                catch (Exception err)
                 {
+                    Env.Current.Logger.LogError("TCPQuery", err.Message);
                 }
 
             }
@@ -245,6 +248,7 @@ namespace WebScada
                                            if (sw.ElapsedMilliseconds > 30000)//超时30秒
                                            {
                                                Trace.WriteLine("Time Out");
+                                               client.Close();
                                                break;
                                            }
                                            Thread.Sleep(100);
@@ -274,8 +278,9 @@ namespace WebScada
                        }
                    }
                }
-               catch 
+               catch (Exception err)
                {
+                   Env.Current.Logger.LogError("TCPQuery", err.Message);
                }
 
            }
@@ -334,6 +339,7 @@ namespace WebScada
                                             if (sw.ElapsedMilliseconds > 30000)//超时30秒
                                             {
                                                 Trace.WriteLine("Time Out");
+                                                client.Close();
                                                 break;
                                             }
                                             Thread.Sleep(100);
@@ -363,8 +369,9 @@ namespace WebScada
                         }
                     }
                 }
-                catch
+                catch (Exception err)
                 {
+                    Env.Current.Logger.LogError("TCPQuery", err.Message);
                 }
 
             }
@@ -420,6 +427,7 @@ namespace WebScada
                                             if (sw.ElapsedMilliseconds > 3000)//超时3秒
                                             {
                                                 Trace.WriteLine("Time Out");
+                                                client.Close();
                                                 break;
                                             }
                                             Thread.Sleep(100);
@@ -439,9 +447,9 @@ namespace WebScada
                         }
                     }
                 }
-                catch
+                catch (Exception err)
                 {
-
+                    Env.Current.Logger.LogError("TCPQuery", err.Message);
                 }
             }
             return sRet;
@@ -496,6 +504,7 @@ namespace WebScada
                                             if (sw.ElapsedMilliseconds > 3000)//超时3秒
                                             {
                                                 Trace.WriteLine("Time Out");
+                                                client.Close();
                                                 break;
                                             }
                                             Thread.Sleep(100);
@@ -514,9 +523,9 @@ namespace WebScada
                         }
                     }
                 }
-                catch
+                catch (Exception err)
                 {
-
+                    Env.Current.Logger.LogError("TCPQuery", err.Message);
                 }
             }
             return xmldata;
@@ -572,6 +581,7 @@ namespace WebScada
                                             if (sw.ElapsedMilliseconds > 30000)//超时30秒
                                             {
                                                 Trace.WriteLine("Time Out");
+                                                client.Close();
                                                 break;
                                             }
                                             Thread.Sleep(100);
@@ -597,9 +607,9 @@ namespace WebScada
                         }
                     }
                 }
-                catch
+                catch (Exception err)
                 {
-
+                    Env.Current.Logger.LogError("TCPQuery", err.Message);
                 }
             }
             return xmldoc;
@@ -636,11 +646,18 @@ namespace WebScada
                         recv.param1 = numstr;
                         JavaScriptSerializer jss = new JavaScriptSerializer();
                         string jsons = jss.Serialize(recv);
-                        SendText(jsons, ns);
+                        if (!SendText(jsons, ns))
+                        {
+                            // Not sent: the acknowledgements wait for the next round.
+                            foreach (int i in nums)
+                            {
+                                Env.Current.AlarmManager.Ack(i);
+                            }
+                        }
                     }
-                    catch
+                    catch (Exception err)
                     {
-
+                        Env.Current.Logger.LogError("TCPQuery", err.Message);
                     }
                 }
             }
@@ -698,6 +715,7 @@ namespace WebScada
                                             if (sw.ElapsedMilliseconds > 30000)//超时30秒
                                             {
                                                 Trace.WriteLine("Time Out");
+                                                client.Close();
                                                 break;
                                             }
                                             Thread.Sleep(100);
@@ -723,9 +741,9 @@ namespace WebScada
                         }
                     }
                 }
-                catch
+                catch (Exception err)
                 {
-
+                    Env.Current.Logger.LogError("TCPQuery", err.Message);
                 }
             }
             return xmldoc;
@@ -749,8 +767,9 @@ namespace WebScada
                 else
                     return null;
             }
-            catch
+            catch (Exception err)
             {
+                Env.Current.Logger.LogError("TCPQuery", err.Message);
             }
             return null;
         }

@@ -13,7 +13,7 @@ namespace WebScada
 
             for (int i = 0; i < resultBytes.Length; i++)
             {
-                result += resultBytes[i].ToString("x");
+                result += resultBytes[i].ToString("x2");
             }
 
             return result;

@@ -110,7 +110,7 @@ class IOServer
         tags.FirstOrDefault(t => t.FullId.Equals(name, StringComparison.OrdinalIgnoreCase)) ??
         tags.FirstOrDefault(t => ((string)t.Definition.Attribute("name")).Equals(name, StringComparison.OrdinalIgnoreCase));
 
-    static string Md5(string text) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x")));
+    static string Md5(string text) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
 
     XElement User(string name) =>
         data.Root.Element("users").Elements("users").FirstOrDefault(u => ((string)u.Attribute("username")).Equals(name, StringComparison.OrdinalIgnoreCase));

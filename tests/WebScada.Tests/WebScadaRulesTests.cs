@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -99,6 +102,9 @@ namespace WebScada.Tests
             {
                 var client = new IOClient();
                 typeof(IOClient).GetField("tags", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, true);
+                typeof(IOClient).GetField("tcpclient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, new TcpClient());
+                // a channel list that cannot be read leaves the next one to be read as the list
+                Process(client, "<channels><channel name='bad' pluginid='t'/></channels>");
                 const string attributes = "level='0' rangemax='1' rangemin='0' unit='' readonly='false' deadzone='0' desc='' digcount='0' store='true'";
                 Process(client, "<channels>" +
                     "<channel name='b' pluginid='t' type='System.Boolean' " + attributes + "/>" +
@@ -131,6 +137,92 @@ namespace WebScada.Tests
             {
                 Env.Deinitialize();
             }
+        }
+
+        [Fact]
+        public void FramesAreReadWholeAndAClosedStreamEndsTheRead()
+        {
+            Env.Initialize();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var client = new IOClient();
+                var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                typeof(IOClient).GetField("tags", flags).SetValue(client, true);
+                Process(client, "<channels><channel name='x' pluginid='f' type='System.Int32' level='0' rangemax='1' rangemin='0' unit='' readonly='false' deadzone='0' desc='' digcount='0' store='true'/></channels>");
+                var tcp = new TcpClient();
+                tcp.Connect((IPEndPoint)listener.LocalEndpoint);
+                var server = listener.AcceptTcpClient().GetStream();
+                typeof(IOClient).GetField("tcpclient", flags).SetValue(client, tcp);
+                var reader = new Thread(() => typeof(IOClient).GetMethod("OnRecive", flags).Invoke(client, null)) { IsBackground = true };
+                reader.Start();
+
+                // the ten header bytes in two segments
+                byte[] body = GZip.GZipBytes(Encoding.UTF8.GetBytes("<tagvalues><tagvalue id='f.x' v='7' s='1' a='0' t='2026-01-02 03:04:05'/></tagvalues>"));
+                byte[] head = Head(0xFF, body.Length, body.Length, 0xFF);
+                server.Write(head, 0, 5);
+                Thread.Sleep(300);
+                server.Write(head, 5, 5);
+                server.Write(body, 0, body.Length);
+                for (int i = 0; i < 50 && !Equals(Env.Current.GetChannel("f.x").Value, 7); i++) Thread.Sleep(100);
+                Assert.Equal(7, Env.Current.GetChannel("f.x").Value);
+
+                // the server closes in the middle of a body
+                server.Write(Head(0xFF, 100, 100, 0xFF), 0, 10);
+                server.Write(body, 0, 10);
+                server.Close();
+                Thread.Sleep(500);
+                typeof(IOClient).GetField("exit", flags).SetValue(client, true);
+                Assert.True(reader.Join(10000));
+            }
+            finally
+            {
+                listener.Stop();
+                Env.Deinitialize();
+            }
+        }
+
+        [Fact]
+        public void AReplyCutByTheTimeoutDropsTheQueryConnection()
+        {
+            Env.Initialize();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var query = new TCPQuery("127.0.0.1", "admin", "admin123", ((IPEndPoint)listener.LocalEndpoint).Port);
+                Assert.True(query.ConnectServer());
+                var server = listener.AcceptTcpClient().GetStream();
+                // 100 bytes announced, 10 sent: the other 90 would come after the 3 s timeout
+                server.Write(BitConverter.GetBytes(100), 0, 4);
+                server.Write(new byte[10], 0, 10);
+                Assert.Null(query.GetXml("users"));
+                Assert.False(query.IsConnected);
+            }
+            finally
+            {
+                listener.Stop();
+                Env.Deinitialize();
+            }
+        }
+
+        [Fact]
+        public void ChannelWithoutDefaultTakesNullThenItsFirstValue()
+        {
+            var channel = new BaseChannel(new BaseChannelInfo { name = "n", plugid = "t" });
+            channel.DoUpdate(null);
+            Assert.Equal(ChannelStatusFlags.Unknown, channel.StatusFlags);
+            channel.DoUpdate(5.5);
+            Assert.Equal(5.5, channel.doubleValue);
+            Assert.Equal("5.5", channel.strValue);
+        }
+
+        [Fact]
+        public void IOServerLoginSendsTheMd5HexOfThePassword()
+        {
+            // MD5("a") starts with the byte 0x0c, written as two digits
+            Assert.Equal("0cc175b9c0f1b6a831c399e269772661", md5.encrypt("a"));
         }
     }
 }
