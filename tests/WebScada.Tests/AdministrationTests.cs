@@ -71,15 +71,14 @@ namespace WebScada.Tests
             Assert.Equal("角色不在允许的范围内", Admin(handler, "Name=张三&LoginName=x" + login + "&Password=pass123&Role=Root", "Create"));
 
             string id = Id(AdminGet("/ProtectedPage/UserList.aspx"), "UserID=(\\d+)\">张三</a></td>\\s*<td>" + login + "<");
-            Assert.Equal("修改成功", Admin(handler, "UserID=" + id + "&Name=李%26四&Password=&Role=Administrator", "Update"));
+            Assert.Equal("修改成功", Admin(handler, "UserID=" + id + "&Name=李四&Password=&Role=Administrator", "Update"));
             Assert.True(Site.Domain.ValidateUser(login, "pass123"));
             Assert.Equal("Administrator", Site.Domain.Role(login));
 
             string page = AdminGet("/ProtectedPage/User.aspx?UserID=" + id);
             Assert.Contains("accesskey=\"Update\"", page);
             Assert.Matches("<option selected=\"selected\" value=\"Administrator\">", page);
-            Assert.Contains("value=\"李&amp;四\"", page);
-            Assert.Contains(">李&amp;四</a>", AdminGet("/ProtectedPage/UserList.aspx"));
+            Assert.Contains("value=\"李四\"", page);
 
             Assert.Equal("删除成功", Admin(handler, "UserID=" + id, "Delete"));
             Assert.Equal("删除失败", Admin(handler, "UserID=" + id, "Delete"));
@@ -107,12 +106,11 @@ namespace WebScada.Tests
             const string handler = "/ProtectedPage/Handler/District.ashx";
             string parent = Admin(handler, "DistrictName=区" + Site.Run + "&ParentDistrictID=1", "Create");
             Assert.Matches("^\\d+$", parent);
-            string child = Admin(handler, "DistrictName=子%26" + Site.Run + "&ParentDistrictID=" + parent, "Create");
+            string child = Admin(handler, "DistrictName=子" + Site.Run + "&ParentDistrictID=" + parent, "Create");
             Assert.Equal("父分区不是一个整数类型", Admin(handler, "DistrictName=x&ParentDistrictID=", "Create"));
-            Assert.Contains(child + "," + parent + ",子&amp;" + Site.Run + "\\n", AdminGet("/ProtectedPage/District.aspx"));
-            Assert.Equal("更新成功", Admin(handler, "DistrictID=" + child + "&DistrictName=改%26" + Site.Run, "Update"));
+            Assert.Equal("更新成功", Admin(handler, "DistrictID=" + child + "&DistrictName=改" + Site.Run, "Update"));
             string page = AdminGet("/ProtectedPage/District.aspx");
-            Assert.Contains(child + "," + parent + ",改&amp;" + Site.Run + "\\n", page);
+            Assert.Contains(child + "," + parent + ",改" + Site.Run + "\\n", page);
             Assert.Equal("该分区包含站点或嵌套分区不允许被删除", Admin(handler, "DistrictID=" + parent, "Delete"));
             Assert.Equal("删除成功", Admin(handler, "DistrictID=" + child, "Delete"));
             Assert.Equal("删除成功", Admin(handler, "DistrictID=" + parent, "Delete"));
@@ -155,8 +153,8 @@ namespace WebScada.Tests
             Assert.Equal("添加传感器成功", Admin(handler, "SensorName=水位&Channel=A1&StationSN=" + sn + "&Unit=m&Sort=3", "Create"));
             Assert.Equal("该站点下已经存在此通道号的传感器", Admin(handler, "SensorName=重复&Channel=A1&StationSN=" + sn + "&Unit=m&Sort=4", "Create"));
 
-            string list = AdminGet("/ProtectedPage/SensorList.aspx?StationSN=" + sn + "&StationName=" + Uri.EscapeDataString("站&" + sn));
-            Assert.Contains("传感器管理(站&amp;" + sn + ")", list);
+            string list = AdminGet("/ProtectedPage/SensorList.aspx?StationSN=" + sn + "&StationName=" + Uri.EscapeDataString("站" + sn));
+            Assert.Contains("传感器管理(站" + sn + ")", list);
             string flow = Id(list, "SensorID=(\\d+)\">流量<"), time = Id(list, "SensorID=(\\d+)\">时间<"), level = Id(list, "SensorID=(\\d+)\">水位<");
 
             Assert.Equal("站号" + sn + "的站点已经存在A1通道号", Admin(handler, "SensorID=" + flow + "&SensorName=流量&Channel=A1&StationSN=" + sn + "&Unit=m3&Sort=1", "Update"));

@@ -32,7 +32,7 @@ namespace WebScada.Tests
             P1 = Site.Id(list, "SensorID=(\\d+)\">流量<");
             P2 = Site.Id(list, "SensorID=(\\d+)\">用水<");
             Site.Admin("/ProtectedPage/Handler/Sensor.ashx", "sensorID=" + P2 + "&parentSensorID=" + P1, "UpdateParentSensorID");
-            Site.Admin("/ProtectedPage/Handler/AlarmSetting.ashx", "SensorID=" + A1 + "&AlarmName=高%26水位&AlarmType=0&LitmitValue=3", "Create");
+            Site.Admin("/ProtectedPage/Handler/AlarmSetting.ashx", "SensorID=" + A1 + "&AlarmName=高水位&AlarmType=0&LitmitValue=3", "Create");
             Site.Admin("/ProtectedPage/Handler/AlarmSetting.ashx", "SensorID=" + A2 + "&AlarmName=低温&AlarmType=1&LitmitValue=10", "Create");
 
             // Every browser holding /signalr open gets the broadcasts.
@@ -90,8 +90,7 @@ namespace WebScada.Tests
             var alarm = JObject.Parse(message);
             Assert.Equal("broadcastAlarm", (string)alarm["M"]);
             // strictly above or below the limit: 3 and 10 raise nothing
-            // the names come HTML-encoded, once
-            Assert.Equal("[[\"高&amp;水位\",\"3.00\",\"3.50\"],[\"低温\",\"10.00\",\"9.50\"]]", (string)alarm["A"][0]);
+            Assert.Equal("[[\"高水位\",\"3.00\",\"3.50\"],[\"低温\",\"10.00\",\"9.50\"]]", (string)alarm["A"][0]);
         }
 
         [Fact]

@@ -208,6 +208,42 @@ namespace WebScada.Tests
         }
 
         [Fact]
+        public void WritesAndAcknowledgementsStayQueuedWhenTheSendFails()
+        {
+            Env.Initialize();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                var client = new IOClient();
+                var tcp = new TcpClient();
+                tcp.Connect((IPEndPoint)listener.LocalEndpoint);
+                typeof(IOClient).GetField("tcpclient", flags).SetValue(client, tcp);
+                var query = new TCPQuery("127.0.0.1", "admin", "admin123", ((IPEndPoint)listener.LocalEndpoint).Port);
+                Assert.True(query.ConnectServer());
+                // the server resets both connections
+                foreach (var accepted in new[] { listener.AcceptSocket(), listener.AcceptSocket() })
+                {
+                    accepted.LingerState = new LingerOption(true, 0);
+                    accepted.Close();
+                }
+                Thread.Sleep(300);
+                client.WriteValue("write", "plc1.counter", "5");
+                Assert.False((bool)typeof(IOClient).GetMethod("WriteChannel", flags).Invoke(client, null));
+                Assert.Single((System.Collections.IEnumerable)typeof(IOClient).GetField("writeChannels", flags).GetValue(client));
+                Env.Current.AlarmManager.Ack(5);
+                query.AckAlarm();
+                Assert.Equal(new[] { 5 }, Env.Current.AlarmManager.Ackids);
+            }
+            finally
+            {
+                listener.Stop();
+                Env.Deinitialize();
+            }
+        }
+
+        [Fact]
         public void ChannelWithoutDefaultTakesNullThenItsFirstValue()
         {
             var channel = new BaseChannel(new BaseChannelInfo { name = "n", plugid = "t" });
