@@ -41,12 +41,12 @@ namespace webSCADA.DAL
                 }
             })
             {
-                var a = str.Split(',');
+                var parts = str.Split(',');
                 // Every comma-separated piece must parse as an int; a blank piece such as from
                 // "1,,2" or a trailing comma throws a FormatException. Duplicates are kept as
                 // separate rows.
-                var b = System.Array.ConvertAll(a, x => int.Parse(x));
-                foreach (var item in b)
+                var sensorIDs = System.Array.ConvertAll(parts, x => int.Parse(x));
+                foreach (var item in sensorIDs)
                 {
                     var dtrow = dt.NewRow();
                     dtrow["SensorID"] = item;
@@ -56,7 +56,6 @@ namespace webSCADA.DAL
             }
         }
 
-        static System.Converter<string, int> converter;
         internal static string GetStationNestedSensor()
         {
             StringBuilder sb = new StringBuilder();
