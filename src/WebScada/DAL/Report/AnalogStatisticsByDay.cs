@@ -95,13 +95,11 @@ namespace webSCADA.DAL.Report
                             // Columns.Add throws if the same alias and sensor id come twice.
                             dt.Columns.Add(dtc);
                         }
-                        // The name shadows the DateTime type inside this method, which is why the
-                        // type is written as System.DateTime below.
-                        var DateTime = StartDate.AddDays(1);
+                        var EndDate = StartDate.AddDays(1);
                         // One row per interval over one day from StartDate, for example 15 minutes
                         // gives 96 rows from 00:00 to 23:45. IntervalTime must be positive or the
                         // loop never ends.
-                        for (; StartDate < DateTime; StartDate = StartDate.AddMinutes(IntervalTime))
+                        for (; StartDate < EndDate; StartDate = StartDate.AddMinutes(IntervalTime))
                         {
                             var dr1 = dt.NewRow();
                             dr1["PostDateTime"] = StartDate;
@@ -118,7 +116,7 @@ namespace webSCADA.DAL.Report
                                 // Seconds and sub-seconds are cut off so the reading matches a
                                 // row; readings that fall between interval marks find no row and
                                 // are skipped.
-                                var drf = dt.Rows.Find(new System.DateTime(PostDateTime.Year, PostDateTime.Month, PostDateTime.Day, PostDateTime.Hour, PostDateTime.Minute, 0));
+                                var drf = dt.Rows.Find(new DateTime(PostDateTime.Year, PostDateTime.Month, PostDateTime.Day, PostDateTime.Hour, PostDateTime.Minute, 0));
                                 var column = string.Format("{0}-{1}", GroupAlias, SensorID);
                                 if (drf != null && dt.Columns.Contains(column))
                                 {

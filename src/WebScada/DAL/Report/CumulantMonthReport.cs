@@ -92,11 +92,9 @@ namespace webSCADA.DAL.Report
                             // Columns.Add throws if the same alias and sensor id come twice.
                             dt.Columns.Add(dtc);
                         }
-                        // Despite its name, this holds the number of days in the month, for
-                        // example 29 for a leap-year February.
-                        var FirstDayOfMonth = DateTime.DaysInMonth(QueryMonth.Year, QueryMonth.Month);
+                        var DaysInMonth = DateTime.DaysInMonth(QueryMonth.Year, QueryMonth.Month);
                         // One row per calendar day, with the time at midnight.
-                        for (int d = 1; d <= FirstDayOfMonth; d++)
+                        for (int d = 1; d <= DaysInMonth; d++)
                         {
                             var dr1 = dt.NewRow();
                             dr1["Day"] = new DateTime(QueryMonth.Year, QueryMonth.Month,d);

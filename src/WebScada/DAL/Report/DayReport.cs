@@ -94,12 +94,10 @@ namespace webSCADA.DAL.Report
                             // Columns.Add throws if the same alias and sensor id come twice.
                             dt.Columns.Add(dtc);
                         }
-                        // The name shadows the DateTime type, so System.DateTime is written out
-                        // below.
-                        var DateTime = StartDate.AddDays(1);
+                        var EndDate = StartDate.AddDays(1);
                         // For example, 60 minutes gives 24 rows. IntervalTime must be positive or
                         // the loop never ends.
-                        for (; StartDate < DateTime; StartDate = StartDate.AddMinutes(IntervalTime))
+                        for (; StartDate < EndDate; StartDate = StartDate.AddMinutes(IntervalTime))
                         {
                             var dr1 = dt.NewRow();
                             dr1["PostDateTime"] = StartDate;
@@ -115,7 +113,7 @@ namespace webSCADA.DAL.Report
                                 var Value = dr.GetDouble(3);
                                 // Seconds are cut off; readings not on an interval mark find no
                                 // row and are dropped.
-                                var drf = dt.Rows.Find(new System.DateTime(PostDateTime.Year, PostDateTime.Month, PostDateTime.Day, PostDateTime.Hour, PostDateTime.Minute, 0));
+                                var drf = dt.Rows.Find(new DateTime(PostDateTime.Year, PostDateTime.Month, PostDateTime.Day, PostDateTime.Hour, PostDateTime.Minute, 0));
                                 var column = string.Format("{0}-{1}",GroupAlias,SensorID);
                                 if (drf != null && dt.Columns.Contains(column))
                                 {
