@@ -21,13 +21,13 @@ namespace webSCADA.CommonPage
             {
                 StartDate.Value = DateTime.Now.ToString("yyyy-MM-dd");
 
-                int boardID;
-                if (!int.TryParse(Request.Params.Get("SensorID"), out boardID))
+                int sensorID;
+                if (!int.TryParse(Request.Params.Get("SensorID"), out sensorID))
                 {
                     lit.Text = "参数SensorID数据类型错误";
                     return;
                 }
-                SensorID.Value = boardID.ToString();
+                SensorID.Value = sensorID.ToString();
 
                 DateTime startDate;
                 if (Request.HttpMethod == "POST")
@@ -39,7 +39,7 @@ namespace webSCADA.CommonPage
                     }
                     StartDate.Value = startDate.ToString("yyyy-MM-dd");
 
-                    litContent.Text = webSCADA.DAL.Report.LeakageAnalysis.OutputHTML(boardID, startDate);
+                    litContent.Text = webSCADA.DAL.Report.LeakageAnalysis.OutputHTML(sensorID, startDate);
                     downloadify.Visible = true;
                 }
             }

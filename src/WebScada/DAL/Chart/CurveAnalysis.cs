@@ -17,7 +17,7 @@ namespace webSCADA.DAL.Chart
         /// <summary>
         /// Epoch used to turn reading times into millisecond timestamps.
         /// </summary>
-        private static readonly DateTime UTC = new DateTime(1970, 1, 1);
+        private static readonly DateTime Epoch = new DateTime(1970, 1, 1);
 
         private string _Name;
         private List<ArrayList> _Data;
@@ -102,7 +102,7 @@ namespace webSCADA.DAL.Chart
                                         // channel; both sides are encoded the same way, so they
                                         // compare equal. A reading at 1970-01-02 00:00 becomes
                                         // 86400000.
-                                        ca.Data = (from Result in Temporary where Result.Item1 == StationSN && Result.Item3 == Channel select new ArrayList() { Result.Item2.Subtract(UTC).TotalMilliseconds, Result.Item4 }).ToList();
+                                        ca.Data = (from Result in Temporary where Result.Item1 == StationSN && Result.Item3 == Channel select new ArrayList() { Result.Item2.Subtract(Epoch).TotalMilliseconds, Result.Item4 }).ToList();
                                     }
                                     l.Add(ca);
                                 }
