@@ -191,10 +191,8 @@ namespace webSCADA
                     //将Forms身份验证的票据数据进行解密
                     authTicket = FormsAuthentication.Decrypt(authCookie.Value);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string exceptionMsg = ex.Message;
-
                     return;
                 }
 

@@ -26,10 +26,9 @@ namespace webSCADA.CommonPage
                         string userData = authTicket.UserData;
 
                         string[] datas = userData.Split('\0');
-                        string userID = datas[0];
-                        int _userID = int.Parse(userID);
+                        int userID = int.Parse(datas[0]);
 
-                        ds.DataSource = DAL.ConcernedStation.GetsByUserID(_userID);
+                        ds.DataSource = DAL.ConcernedStation.GetsByUserID(userID);
                         ds.DataBind();
                     }
                 }

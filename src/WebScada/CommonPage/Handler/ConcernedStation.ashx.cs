@@ -30,8 +30,7 @@ namespace webSCADA.CommonPage.Handler
                 string userData = authTicket.UserData;
 
                 string[] datas = userData.Split('\0');
-                string userID = datas[0];
-                int _userID = int.Parse(userID);
+                int userID = int.Parse(datas[0]);
 
                 AllowedAction act;
                 //【1】：取出头部action值向服务端查询数据
@@ -40,10 +39,10 @@ namespace webSCADA.CommonPage.Handler
                     switch (act)
                     {
                         case AllowedAction.Append:
-                            msg = Append(_userID, context);
+                            msg = Append(userID, context);
                             break;
                         case AllowedAction.Delete:
-                            msg = Delete(_userID, context);
+                            msg = Delete(userID, context);
                             break;
                     }
                 }

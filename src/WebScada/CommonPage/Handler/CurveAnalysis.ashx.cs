@@ -35,9 +35,8 @@ namespace webSCADA.CommonPage.Handler
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
                 context.Response.StatusCode = 500;
             }
             finally
