@@ -8,7 +8,7 @@ using System.Web;
 namespace webSCADA.DAL
 {
     /// <summary>
-    /// One alarm limit on one sensor; the alarm name is HTML-encoded both when stored and when read
+    /// One alarm limit on one sensor; the alarm name is stored as entered and HTML-encoded when read
     /// back.
     /// </summary>
     public class AlarmSetting
