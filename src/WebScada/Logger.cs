@@ -2,15 +2,12 @@ namespace WebScada
 {
     using System;
     using System.Collections.Generic;
-    using System.Threading;
 
     public class Logger
     {
-        // Fields
         private List<LogData> loglist = new List<LogData>(0xff);
         public event EventHandler OnLog;
 
-        // Methods
         public virtual void Log(Severity severity, string source, string message, int area = 0)
         {
             try
@@ -22,22 +19,13 @@ namespace WebScada
                 item.strdata = message;
                 if (this.OnLog == null)
                 {
-                    bool lockTaken = false;
-                    try
+                    lock (this.loglist)
                     {
-                        Monitor.Enter(this.loglist, ref lockTaken);
                         if (this.loglist.Count > 999)
                         {
                             this.loglist.RemoveAt(0);
                         }
                         this.loglist.Add(item);
-                    }
-                    finally
-                    {
-                        if (lockTaken)
-                        {
-                            Monitor.Exit(this.loglist);
-                        }
                     }
                 }
                 else
@@ -74,31 +62,19 @@ namespace WebScada
             this.Log(Severity.Error, source, message, 0);
         }
 
-        // Properties
         public LogData[] LogDatas
         {
             get
             {
                 LogData[] list = null;
-                bool lockTaken = false;
-                try
+                lock (this.loglist)
                 {
-                    Monitor.Enter(this.loglist, ref lockTaken);
-
                     list = this.loglist.ToArray();
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        Monitor.Exit(this.loglist);
-                    }
                 }
                 return list;
             }
         }
 
-        // Nested Types
         public class LogData
         {
             public DateTime datetime;
