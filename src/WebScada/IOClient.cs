@@ -50,7 +50,7 @@ namespace WebScada
 
         private bool ConnectToServer()
         {
-            bool flag = false;
+            bool connected = false;
             try
             {
                 if (tcpclient != null)
@@ -103,7 +103,7 @@ namespace WebScada
                     return false;
                 }
 
-                flag = true;
+                connected = true;
             }
             catch (Exception exception)
             {
@@ -111,20 +111,18 @@ namespace WebScada
                     exception.Message);
             }
 
-            return flag;
+            return connected;
         }
 
         public bool Start()
         {
-            bool b = false;
             this.exit = false;
             this.readthread = null;
             ConnectToServer();
             this.readthread = new Thread(new ThreadStart(this.OnRecive));
             this.readthread.Start();
             timer = new Timer(TimerCallback, null, 1000, 100);
-            b = true;
-            return b;
+            return true;
         }
 
         void TimerCallback(Object state)
@@ -138,7 +136,7 @@ namespace WebScada
             {
                 if (timer != null)
                 {
-                    timer.Change(-1, -1);
+                    timer.Change(Timeout.Infinite, Timeout.Infinite);
                     timer.Dispose();
                     timer = null;
                 }
@@ -342,7 +340,7 @@ namespace WebScada
                             if (xnroot != null)
                             {
                                 XmlNodeList xndata = xnroot.SelectNodes("tagvalue");
-                                int flag = 0;
+                                int status = 0;
                                 int alarm = 0;
                                 foreach (XmlNode xn in xndata)
                                 {
@@ -350,7 +348,7 @@ namespace WebScada
                                     {
                                         string name = xn.Attributes["id"].Value;
                                         string s = xn.Attributes["v"].Value;
-                                        flag = int.Parse(xn.Attributes["s"].Value);
+                                        status = int.Parse(xn.Attributes["s"].Value);
                                         alarm = int.Parse(xn.Attributes["a"].Value);
                                         string utc = xn.Attributes["t"].Value;
                                         System.DateTime timestamp = System.DateTime.Parse(utc);
@@ -365,22 +363,22 @@ namespace WebScada
                                                     {
                                                         if (s == "0" || s == "False")
                                                         {
-                                                            c.DoUpdate(false, timestamp, (ChannelStatusFlags)flag, alarm);
+                                                            c.DoUpdate(false, timestamp, (ChannelStatusFlags)status, alarm);
                                                         }
                                                         else
                                                         {
-                                                            c.DoUpdate(true, timestamp, (ChannelStatusFlags)flag, alarm);
+                                                            c.DoUpdate(true, timestamp, (ChannelStatusFlags)status, alarm);
                                                         }
                                                     }
                                                 }
                                                 else if (c.Type == typeof(string))
                                                 {
-                                                    c.DoUpdate(s, timestamp, (ChannelStatusFlags)flag, alarm);
+                                                    c.DoUpdate(s, timestamp, (ChannelStatusFlags)status, alarm);
                                                 }
                                                 else if (s != "")
                                                 {
                                                     object value = Convert.ChangeType(s, c.Type, CultureInfo.InvariantCulture);
-                                                    c.DoUpdate(value, timestamp, (ChannelStatusFlags)flag, alarm);
+                                                    c.DoUpdate(value, timestamp, (ChannelStatusFlags)status, alarm);
                                                 }
                                             }
                                             catch (Exception exception)
@@ -421,10 +419,8 @@ namespace WebScada
             {
                 try
                 {
-                    bool lockTaken = false;
-                    try
+                    lock (writeChannels)
                     {
-                        Monitor.Enter(    writeChannels, ref lockTaken);
                         if (writeChannels.Count > 0)
                         {
                             JavaScriptSerializer serialiser =
@@ -458,13 +454,6 @@ namespace WebScada
                             {
                                 b = false;
                             }
-                        }
-                    }
-                    finally
-                    {
-                        if (lockTaken)
-                        {
-                            Monitor.Exit(writeChannels);
                         }
                     }
                 }
@@ -507,22 +496,13 @@ namespace WebScada
         {
             if (tcpclient != null && tcpclient.Connected && !string.IsNullOrEmpty(Name) && Value != null)
             {
-                bool lockTaken = false;
-                try
+                lock (writeChannels)
                 {
-                    Monitor.Enter(   writeChannels, ref lockTaken);
                     WriteChannelPack item = new WriteChannelPack();
                     item.Command = command;
                     item.Name = Name;
                     item.Value = Value;
                     writeChannels.Add(item);
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        Monitor.Exit(writeChannels);
-                    }
                 }
             }
         }
