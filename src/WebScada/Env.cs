@@ -70,8 +70,7 @@ namespace WebScada
         /// </summary>
         public TCPQuery GetQuery()
         {
-            TCPQuery temp = new TCPQuery(Properties.Settings.Default.ioserverhost, Properties.Settings.Default.ioserveruser, Properties.Settings.Default.ioserverpassword, Properties.Settings.Default.CommunctionPort);
-            return temp;
+            return new TCPQuery(Properties.Settings.Default.ioserverhost, Properties.Settings.Default.ioserveruser, Properties.Settings.Default.ioserverpassword, Properties.Settings.Default.CommunctionPort);
         }
         public TCPQuery Query
         {

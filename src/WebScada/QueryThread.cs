@@ -22,15 +22,13 @@ namespace WebScada
 
         public bool Start()
         {
-            bool hr = false;
             exit = false;
             readthread = null;
 
             readthread = new Thread(new ThreadStart(ThreadProc));
             readthread.Start();
 
-            hr = true;
-            return hr;
+            return true;
         }
 
         void ThreadProc()

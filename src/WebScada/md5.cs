@@ -6,10 +6,9 @@ namespace WebScada
     {
         public static string encrypt(string str)
         {
-            string s = str;
             string result = "";
             System.Security.Cryptography.MD5 md5Hasher = System.Security.Cryptography.MD5.Create();
-            byte[] resultBytes = md5Hasher.ComputeHash(Encoding.UTF8.GetBytes(s));
+            byte[] resultBytes = md5Hasher.ComputeHash(Encoding.UTF8.GetBytes(str));
 
             for (int i = 0; i < resultBytes.Length; i++)
             {
