@@ -64,12 +64,12 @@ namespace WebScada
                             input.Seek(0, SeekOrigin.Begin);
                             while (true)
                             {
-                                int num = input.Read(buffer, 0, 2048);
-                                if (num <= 0)
+                                int count = input.Read(buffer, 0, buffer.Length);
+                                if (count <= 0)
                                 {
                                     break;
                                 }
-                                gZipOutputStream.Write(buffer, 0, num);
+                                gZipOutputStream.Write(buffer, 0, count);
                             }
                             gZipOutputStream.Finish();
                             if (memoryStream.Length > 0)
@@ -106,12 +106,12 @@ namespace WebScada
                         byte[] buffer = new byte[2048];
                         while (true)
                         {
-                            int num = gZipInputStream.Read(buffer, 0, 2048);
-                            if (num <= 0)
+                            int count = gZipInputStream.Read(buffer, 0, buffer.Length);
+                            if (count <= 0)
                             {
                                 break;
                             }
-                            memoryStream.Write(buffer, 0, num);
+                            memoryStream.Write(buffer, 0, count);
                         }
                         memoryStream.Seek(0, SeekOrigin.Begin);
                         return memoryStream;
