@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Script.Serialization;
-using System.Diagnostics;
 
 namespace WebScada
 {
@@ -14,8 +13,6 @@ namespace WebScada
     {
         public void ProcessRequest(HttpContext context)
         {
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
             context.Response.ContentType = "application/json";
             try
             {
@@ -80,18 +77,6 @@ namespace WebScada
                     {
                         BaseChannel channel = channels[i];
                         //当前值
-                        if (!Double.IsNaN(channel.RangeMax))
-                        {
-                          double value =   channel.RangeMax;
-                          value.ToString();
-                        }
-
-                        if (!Double.IsNaN(channel.RangeMin))
-                        {
-                            double value = channel.RangeMin;
-                            value.ToString();
-                        }
-
                         if (channel.Type == typeof(Single))
                         {
                             strValue = channel.strValue;

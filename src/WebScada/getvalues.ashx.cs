@@ -61,7 +61,7 @@ namespace WebScada
 
                             value.unit = "";
                             value.desc = "";
-                            value.status = 1;
+                            value.status = (int)ChannelStatusFlags.Good;
                             value.type = "String";
                             value.alarm = 0;
                             st.Add(value);
@@ -119,7 +119,7 @@ namespace WebScada
                 else
                 {
                     string strcontent = "\"total\":{0},\"rows\":[{1}],\"login\":\"1\"";
-                    string result = "{" + string.Format(strcontent, 0, "") + "}"; ;
+                    string result = "{" + string.Format(strcontent, 0, "") + "}";
                     context.Response.Write(result);
                 }
             }
