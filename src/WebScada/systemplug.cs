@@ -278,76 +278,76 @@ namespace WebScada
         private string startTime;
         private string stopTime;
 
-        private int i = 0;
+        private int tick = 0;
         private void DoUpdate()
         {
             DateTime datetime = DateTime.Now;
-            ++i;
+            ++tick;
             foreach (var c in channels)
             {
-                if (i > 10)
+                if (tick > 10)
                 {
-                    i = 1;
+                    tick = 1;
                 }
                 if (c.Name.Equals("datetime", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(datetime.ToString());
                     }
                 }
                 else if (c.Name.Equals("date", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(datetime.ToShortDateString());
                     }
                 }
                 else if (c.Name.Equals("time", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(datetime.ToLongTimeString());
                     }
                 }
                 else if (c.Name.Equals("year", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(datetime.Year);
                     }
                 }
                 else if (c.Name.Equals("month", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(datetime.Month);
                     }
                 }
                 else if (c.Name.Equals("day", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(datetime.Day);
                     }
                 }
                 else if (c.Name.Equals("week", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(weekday(datetime.DayOfWeek));
                     }
                 }
                 else if (c.Name.Equals("hour", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(datetime.Hour);
                     }
                 }
                 else if (c.Name.Equals("minute", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(datetime.Minute);
                     }
@@ -362,21 +362,21 @@ namespace WebScada
                 }
                 else if (c.Name.Equals("blinkfast", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 2 == 0)
+                    if (tick % 2 == 0)
                     {
                         c.DoUpdate(!c.boolValue);
                     }
                 }
                 else if (c.Name.Equals("blinkslow", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 5 == 0)
+                    if (tick % 5 == 0)
                     {
                         c.DoUpdate(!c.boolValue);
                     }
                 }
                 else if (c.Name.Equals("blink", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i % 10 == 0)
+                    if (tick % 10 == 0)
                     {
                         c.DoUpdate(!c.boolValue);
                     }
