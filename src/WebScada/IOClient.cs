@@ -159,7 +159,7 @@ namespace WebScada
 
         private bool CheckHead(byte[] bs, ref int packlen)
         {
-            bool b = false;
+            bool valid = false;
             packlen = 0;
             if (bs.Length >= 10)
             {
@@ -170,12 +170,12 @@ namespace WebScada
                     if (head == tail)
                     {
                         packlen = head;
-                        b = true;
+                        valid = true;
                     }
                 }
             }
 
-            return b;
+            return valid;
         }
 
         private void OnRecive()
@@ -412,7 +412,7 @@ namespace WebScada
 
         private bool WriteChannel()
         {
-            bool b = true;
+            bool ok = true;
             TcpClient client = tcpclient;
             Socket socket = client != null ? client.Client : null;
             if (socket != null && socket.Connected)
@@ -452,26 +452,26 @@ namespace WebScada
                             }
                             else
                             {
-                                b = false;
+                                ok = false;
                             }
                         }
                     }
                 }
                 catch (Exception exception)
                 {
-                    b = false;
+                    ok = false;
                     Log(Logger.Severity.Error,
                         "WriteChannel:" +
                         exception.Message);
                 }
             }
 
-            return b;
+            return ok;
         }
 
         private bool SendText(string str, NetworkStream stream)
         {
-            bool b = true;
+            bool ok = true;
             if (stream != null)
             {
                 if (!string.IsNullOrEmpty(str))
@@ -485,11 +485,11 @@ namespace WebScada
                     {
                         Log(Logger.Severity.Warning,
                             "SendText Error:" + exception.Message);
-                        b = false;
+                        ok = false;
                     }
                 }
             }
-            return b;
+            return ok;
         }
 
         public void WriteValue(string command, string Name, string Value)

@@ -41,7 +41,7 @@ namespace WebScada
 
         private bool SendText(string str, NetworkStream stream)
         {
-            bool hr = false;
+            bool sent = false;
             if (stream != null && !string.IsNullOrEmpty(str))
             {
                 try
@@ -52,15 +52,15 @@ namespace WebScada
                     head.CopyTo(lenBytes, 0);
                     bytes.CopyTo(lenBytes, 4);
                     stream.Write(lenBytes, 0, lenBytes.Length);
-                    hr = true;
+                    sent = true;
                 }
                 catch(Exception err)
                 {
                     System.Diagnostics.Trace.WriteLine("SendText Error:" + err.Message);
-                 hr = false;
+                 sent = false;
                 }
             }
-            return hr;
+            return sent;
         }
 
         public bool ConnectServer(int sleep = 0)
@@ -171,11 +171,10 @@ namespace WebScada
                                             {
                                                 if (ms != null && ms.Length > 0)
                                                 {
-                                                    byte[] nr2 = new byte[ms.Length];
-                                                    ms.Read(nr2, 0, nr2.Length);
-                                                    dt = DeSerialDataTable(nr2);
+                                                    byte[] xmlbytes = new byte[ms.Length];
+                                                    ms.Read(xmlbytes, 0, xmlbytes.Length);
+                                                    dt = DeSerialDataTable(xmlbytes);
                                                     ms.Close();
-                                                    nr2 = null;
                                                 }
                                             }
                                         }
@@ -264,11 +263,10 @@ namespace WebScada
                                            {
                                                if (ms != null && ms.Length > 0)
                                                {
-                                                   byte[] nr2 = new byte[ms.Length];
-                                                   ms.Read(nr2, 0, nr2.Length);
-                                                   dt = DeSerialDataTable(nr2);
+                                                   byte[] xmlbytes = new byte[ms.Length];
+                                                   ms.Read(xmlbytes, 0, xmlbytes.Length);
+                                                   dt = DeSerialDataTable(xmlbytes);
                                                    ms.Close();
-                                                   nr2 = null;
                                                }
                                            }
                                        }
@@ -355,11 +353,10 @@ namespace WebScada
                                             {
                                                 if (ms != null && ms.Length > 0)
                                                 {
-                                                    byte[] nr2 = new byte[ms.Length];
-                                                    ms.Read(nr2, 0, nr2.Length);
-                                                    dt = DeSerialDataTable(nr2);
+                                                    byte[] xmlbytes = new byte[ms.Length];
+                                                    ms.Read(xmlbytes, 0, xmlbytes.Length);
+                                                    dt = DeSerialDataTable(xmlbytes);
                                                     ms.Close();
-                                                    nr2 = null;
                                                 }
                                             }
                                         }
