@@ -52,8 +52,8 @@ namespace WebScada
                 result.total = st.Count;
                 result.rows = st.ToArray();
                 JavaScriptSerializer serialize = new JavaScriptSerializer();
-                string stt = serialize.Serialize(result);
-                context.Response.Write(stt);
+                string json = serialize.Serialize(result);
+                context.Response.Write(json);
             }
             catch
             {

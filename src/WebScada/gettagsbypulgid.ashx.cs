@@ -47,8 +47,8 @@ namespace WebScada
                     result.count = names.Count;
                     result.names = names.ToArray();
                     JavaScriptSerializer serialize = new JavaScriptSerializer();
-                    string stt = serialize.Serialize(result);
-                    context.Response.Write(stt);
+                    string json = serialize.Serialize(result);
+                    context.Response.Write(json);
                 }
             }
             catch

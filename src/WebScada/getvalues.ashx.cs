@@ -113,8 +113,8 @@ namespace WebScada
                     result.rows = st.ToArray();
                     result.total = st.Count;
                     JavaScriptSerializer serialize = new JavaScriptSerializer();
-                    string stt = serialize.Serialize(result);
-                    context.Response.Write(stt);
+                    string json = serialize.Serialize(result);
+                    context.Response.Write(json);
                 }
                 else
                 {

@@ -131,8 +131,8 @@ namespace WebScada
                 }
             }
             JavaScriptSerializer serialize = new JavaScriptSerializer();
-            string stt = serialize.Serialize(histdatalist);
-            context.Response.Write(stt);
+            string json = serialize.Serialize(histdatalist);
+            context.Response.Write(json);
         }
 
         public bool IsReusable
