@@ -66,7 +66,7 @@ namespace webSCADA.DAL
 
         internal static Tuple<bool, string> Delete(int DistrictID)
         {
-            Tuple<bool, string> t = null;
+            Tuple<bool, string> result = null;
             using (SqlConnection con = new SqlConnection(DB.ConnectionString))
             {
                 using (SqlCommand cmd = con.CreateCommand())
@@ -80,20 +80,20 @@ namespace webSCADA.DAL
                     switch ((int)cmd.ExecuteScalar())
                     {
                         case -1:
-                            t = Tuple.Create<bool, string>(false, "该分区包含站点或嵌套分区不允许被删除");
+                            result = Tuple.Create<bool, string>(false, "该分区包含站点或嵌套分区不允许被删除");
                             break;
                         case 1:
-                            t = Tuple.Create<bool, string>(true, "删除成功");
+                            result = Tuple.Create<bool, string>(true, "删除成功");
                             break;
                         case 0:
                         default:
-                            t = Tuple.Create<bool, string>(false, "删除失败，可能的原因包括该分区是默认分区不允许被删除。");
+                            result = Tuple.Create<bool, string>(false, "删除失败，可能的原因包括该分区是默认分区不允许被删除。");
                             break;
 
                     }
                 }
             }
-            return t;
+            return result;
         }
 
         internal static bool Update(int DistrictID, string DistrictName)

@@ -122,37 +122,37 @@ namespace webSCADA.DAL
                 // The procedure's first scalar is a status code, not a row count: 1 is success, 0
                 // is a generic failure, and negative codes name the specific rule that was broken.
                 var ret = (int)cmd.ExecuteScalar();
-                Tuple<bool, string> x = null;
+                Tuple<bool, string> result = null;
 
                 switch (ret)
                 {
                     case 1:
-                        x = new Tuple<bool, string>(true, "操作成功");
+                        result = new Tuple<bool, string>(true, "操作成功");
                         break;
                     case 0:
-                        x = new Tuple<bool, string>(false, "更新失败");
+                        result = new Tuple<bool, string>(false, "更新失败");
                         break;
                     case -2:
-                        x = new Tuple<bool, string>(false, "待修改的传感器不存在");
+                        result = new Tuple<bool, string>(false, "待修改的传感器不存在");
                         break;
                     case -3:
-                        x = new Tuple<bool, string>(false, "指定的父传感器不存在");
+                        result = new Tuple<bool, string>(false, "指定的父传感器不存在");
                         break;
                     case -1:
-                        x = new Tuple<bool, string>(false, "父传感器不能是自身");
+                        result = new Tuple<bool, string>(false, "父传感器不能是自身");
                         break;
                     case -4:
-                        x = new Tuple<bool, string>(false, "待修改的传感器不是累积量");
+                        result = new Tuple<bool, string>(false, "待修改的传感器不是累积量");
                         break;
                     case -5:
-                        x = new Tuple<bool, string>(false, "父传感器不是累积量");
+                        result = new Tuple<bool, string>(false, "父传感器不是累积量");
                         break;
                     default:
-                        x = new Tuple<bool, string>(false, "更新失败原因未知");
+                        result = new Tuple<bool, string>(false, "更新失败原因未知");
                         break;
                 }
 
-                return x;
+                return result;
             }
         }
 
@@ -162,7 +162,7 @@ namespace webSCADA.DAL
         /// <returns>传感器ID，站点名-传感器名</returns>
         internal static Dictionary<string, string> GetAllForSensorIDAndChannel()
         {
-            Dictionary<string, string> re = new Dictionary<string,string>();
+            Dictionary<string, string> result = new Dictionary<string,string>();
             using (SqlConnection conn = new SqlConnection(DB.ConnectionString))
             using (SqlCommand cmd = conn.CreateCommand())
             {
@@ -172,10 +172,10 @@ namespace webSCADA.DAL
                 using (var sdr = cmd.ExecuteReader())
                 {
                     while (sdr.Read())
-                        re.Add(sdr.GetInt32(0).ToString(), HttpUtility.HtmlEncode(sdr.GetString(1)));
+                        result.Add(sdr.GetInt32(0).ToString(), HttpUtility.HtmlEncode(sdr.GetString(1)));
                 }
             }
-            return re;
+            return result;
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace webSCADA.DAL
         /// <returns></returns>
         internal static Sensor GetBySensorID(Int32 SensorID)
         {
-            Sensor x = null;
+            Sensor sensor = null;
             using (SqlConnection conn = new SqlConnection(DB.ConnectionString))
             using (SqlCommand cmd = conn.CreateCommand())
             {
@@ -198,7 +198,7 @@ namespace webSCADA.DAL
                     // Only the first row is read, and null is returned when no sensor matches.
                     if (sdr.Read())
                     {
-                        x = new Sensor()
+                        sensor = new Sensor()
                         {
                             SensorID = sdr.GetInt32(0),
                             SensorName = HttpUtility.HtmlEncode(sdr.GetString(1)),
@@ -211,7 +211,7 @@ namespace webSCADA.DAL
                     }
                 }
             }
-            return x;
+            return sensor;
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace webSCADA.DAL
         /// <returns>没有返回Null</returns>
         internal static List<Sensor> GetsByStationSN(Int32 StationSN)
         {
-            List<Sensor> x = null;
+            List<Sensor> sensors = null;
             using (SqlConnection conn = new SqlConnection(DB.ConnectionString))
             using (SqlCommand cmd = conn.CreateCommand())
             {
@@ -232,10 +232,10 @@ namespace webSCADA.DAL
                 using (var sdr = cmd.ExecuteReader())
                     if (sdr.HasRows)
                     {
-                        x = new List<Sensor>();
+                        sensors = new List<Sensor>();
                         while (sdr.Read())
                         {
-                            x.Add(new Sensor()
+                            sensors.Add(new Sensor()
                             {
                                 SensorID = sdr.GetInt32(0),
                                 SensorName = HttpUtility.HtmlEncode(sdr.GetString(1)),
@@ -248,7 +248,7 @@ namespace webSCADA.DAL
                         }
                     }
             }
-            return x;
+            return sensors;
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace webSCADA.DAL.Report
         internal static string GetStationHistoryDataReport(int StationSN, DateTime StartDateTime, DateTime EndDateTime)
         {
             // 包含报表的HTML
-            StringBuilder re = new StringBuilder();
+            StringBuilder html = new StringBuilder();
 
 
             using (var dt = StationHistoryDataReport.GetStationHistoryData(StationSN, StartDateTime, EndDateTime))
@@ -140,45 +140,45 @@ namespace webSCADA.DAL.Report
                 const string strExtendPropertiesName = "StationName";
                 // 装饰报表表头，如果出现额外属性，那么为此添加标题
                 if (dt.ExtendedProperties.ContainsKey(strExtendPropertiesName))
-                    re.AppendFormat("<caption>{0} {1}~{2} 历史数据报表</caption>", HttpUtility.HtmlEncode(dt.ExtendedProperties[strExtendPropertiesName]), StartDateTime, EndDateTime);
+                    html.AppendFormat("<caption>{0} {1}~{2} 历史数据报表</caption>", HttpUtility.HtmlEncode(dt.ExtendedProperties[strExtendPropertiesName]), StartDateTime, EndDateTime);
                 #endregion
 
                 #region "数据装饰"
                 // 数据表头
                 if (dt.Columns.Count > 0)
                 {
-                    re.Append("<thead><tr>");
+                    html.Append("<thead><tr>");
                     foreach (DataColumn item in dt.Columns)
-                        re.AppendFormat("<th {2} data-channel='{1}'>{0}</th>", item.Caption, item.ColumnName, item.ColumnName.Contains('K')?"data-graph-skip='1'":"");
-                    re.Append("</tr></thead>");
+                        html.AppendFormat("<th {2} data-channel='{1}'>{0}</th>", item.Caption, item.ColumnName, item.ColumnName.Contains('K')?"data-graph-skip='1'":"");
+                    html.Append("</tr></thead>");
                 }
 
                 if (dt.Rows.Count > 0)
                 {
-                    re.Append("<tbody>");
+                    html.Append("<tbody>");
                     foreach (DataRow current_row in dt.Rows)
                     {
-                        re.Append("<tr>");
+                        html.Append("<tr>");
                         foreach (DataColumn current_col in dt.Columns)
                         {
                             // A channel with no reading at this timestamp renders as an empty
                             // cell, so every row keeps the same number of cells as the header.
                             if(current_row.IsNull(current_col))
-                                re.Append("<td></td>");
+                                html.Append("<td></td>");
                             else
                                 // K代表开关量
                                 if (current_col.ColumnName[0] == 'K')
-                                    re.AppendFormat("<td>{0}</td>", ((float)current_row[current_col] == 1 ? "关" : "开"));
+                                    html.AppendFormat("<td>{0}</td>", ((float)current_row[current_col] == 1 ? "关" : "开"));
                                 else
-                                    re.AppendFormat("<td>{0}</td>", current_row[current_col]);
+                                    html.AppendFormat("<td>{0}</td>", current_row[current_col]);
                         }
-                        re.Append("</tr>");
+                        html.Append("</tr>");
                     }
-                    re.Append("</tbody>");
+                    html.Append("</tbody>");
                 }
                 #endregion
             }
-            return re.ToString();
+            return html.ToString();
         }
 
     }
